@@ -1,0 +1,8 @@
+namespace RenbeTec.Components
+{
+    public enum CubeType
+    {
+        Full,
+        Half
+    }
+}

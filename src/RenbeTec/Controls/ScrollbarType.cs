@@ -1,0 +1,7 @@
+namespace RenbeTec.Controls
+{
+    public enum ScrollbarType
+    {
+        Vertical
+    }
+}

@@ -1,0 +1,11 @@
+namespace RenbeTec.GameState
+{
+    public enum ScreenState
+    {
+        TransitionOn,
+        Active,
+        TransitionOff,
+        Hidden,
+        Sticky,
+    }
+}

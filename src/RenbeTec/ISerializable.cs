@@ -1,0 +1,10 @@
+namespace RenbeTec
+{
+    public interface ISerializable
+    {
+        object Serialize();
+        void Deserialize(object serialized);
+
+        bool SerializationEnabled { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace RenbeTec.ParticleSystems.Common
+{
+    public enum AccelerationMode
+    {
+        None,
+        Scalar,
+        EndVelocity,
+        Vector
+    }
+}

@@ -1,0 +1,8 @@
+namespace RenbeTec.Text
+{
+    public enum AnimatedTextMode
+    {
+        Typing,
+        Flash
+    }
+}

@@ -1,0 +1,17 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using System;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Input.Touch;
+using System.Xml.Serialization;
+
+namespace RenbeTec
+{
+    public static class VRMath
+    {
+        public static float AngleBetweenNormals(Vector3 normalA, Vector3 normalB)
+        {            
+            return MathHelper.ToDegrees((float)Math.Acos(Vector3.Dot(normalA, normalB)));
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using RenbeTec;
+
+namespace SpaceInvader7
+{
+    public enum ColorType
+    {
+        Color,
+        NoColor
+    }
+}

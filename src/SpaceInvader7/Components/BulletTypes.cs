@@ -1,0 +1,10 @@
+namespace SpaceInvader7.Components
+{
+    public enum BulletTypes
+    {
+        Wriggly,
+        Straight,
+        Cross,
+        Count
+    }
+}
