@@ -183,6 +183,7 @@ namespace SpaceInvader7
 
         public static void CheckTrialMode()
         {
+            IsTrialMode = !Billing.Store.IsFullGamePurchased();
         }
 
         public static void Initialize(ScreenManager screenManager)

@@ -1,5 +1,6 @@
 using System;
 using System.Xml.Serialization;
+using Microsoft.Xna.Framework;
 
 namespace RenbeTec.Components
 {
@@ -15,6 +16,88 @@ namespace RenbeTec.Components
         public long _runningTime { get; set; }
         [XmlAttribute]
         public bool Enabled { get; set; }
+    }
+
+    /// <summary>
+    /// Raises Tick every Delay while it runs, and Stopped when its duration has run out or Stop is
+    /// called. A zero duration runs until stopped.
+    /// </summary>
+    public class TimerComponent : GameComponent
+    {
+        private TimeSpan _currentPosition;
+        private TimeSpan _runningTime;
+
+        public event EventHandler<TimerComponentEventArgs> Tick;
+        public event EventHandler Stopped;
+
+        public TimeSpan Delay { get; set; }
+        public TimeSpan Duration { get; set; }
+
+        public TimerComponent(Game game, TimeSpan delay)
+            : base(game)
+        {
+            Delay = delay;
+            Enabled = false;
+        }
+
+        public void Run(TimeSpan duration)
+        {
+            Duration = duration;
+            _currentPosition = TimeSpan.Zero;
+            _runningTime = TimeSpan.Zero;
+            Enabled = true;
+        }
+
+        public void Stop()
+        {
+            if (Enabled)
+            {
+                Enabled = false;
+                Stopped?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public override void Update(GameTime gameTime)
+        {
+            if (!Enabled)
+            {
+                return;
+            }
+
+            _runningTime += gameTime.ElapsedGameTime;
+            _currentPosition += gameTime.ElapsedGameTime;
+            while (Enabled && _currentPosition >= Delay)
+            {
+                _currentPosition = Delay > TimeSpan.Zero ? _currentPosition - Delay : TimeSpan.Zero;
+                Tick?.Invoke(this, new TimerComponentEventArgs(_runningTime));
+            }
+
+            if (Duration > TimeSpan.Zero && _runningTime >= Duration)
+            {
+                Stop();
+            }
+        }
+
+        public TimerComponent_Serializable Serialize()
+        {
+            return new TimerComponent_Serializable()
+            {
+                Duration = Duration.Ticks,
+                Delay = Delay.Ticks,
+                _currentPosition = _currentPosition.Ticks,
+                _runningTime = _runningTime.Ticks,
+                Enabled = Enabled
+            };
+        }
+
+        public void Deserialize(TimerComponent_Serializable serialized)
+        {
+            Duration = TimeSpan.FromTicks(serialized.Duration);
+            Delay = TimeSpan.FromTicks(serialized.Delay);
+            _currentPosition = TimeSpan.FromTicks(serialized._currentPosition);
+            _runningTime = TimeSpan.FromTicks(serialized._runningTime);
+            Enabled = serialized.Enabled;
+        }
     }
 
     /// <summary>

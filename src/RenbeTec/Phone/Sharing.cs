@@ -8,7 +8,6 @@ using System.IO;
 using Android.App;
 using Android.Content;
 using Android.OS;
-using Android.Widget;
 using Java.IO;
 using Microsoft.Xna.Framework;
 using Environment = Android.OS.Environment;

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using RenbeTec.Collisions;
 using RenbeTec.Components.Cameras;
 using RenbeTec.Extensions;
+using RenbeTec.Physics.Vehicles;
 using Plane = Microsoft.Xna.Framework.Plane;
 
 namespace RenbeTec.Physics
@@ -37,7 +38,7 @@ namespace RenbeTec.Physics
 
         private void _UpdateWheels(float distance)
         {
-            _wheelRotation += Math.Sign(Car2D.Gear) * distance;
+            _wheelRotation += Math.Sign(Car2D.CurrentGear) * distance;
             for (int k = 0; k < Wheels.Length; k++)
             {
                 var wheel = Wheels[k];
@@ -123,7 +124,7 @@ namespace RenbeTec.Physics
 
             World            = rot * trans;
 
-            float distanceMoved = Vector3.Dot(World.Forward, new Vector3(Car2D.Velocity.X, 0, Car2D.Velocity.Y) * time);
+            float distanceMoved = Vector3.Dot(World.Forward, new Vector3(Car2D.VelocityWorld.X, 0, Car2D.VelocityWorld.Y) * time);
 
             var ray = new Ray(new Vector3(World.Translation.X, World.Translation.Y + 10, World.Translation.Z), -Vector3.UnitY);          
             if (CollisionDetection.CheckCollisions(ray, null, Track.CollisionMesh, Track.World, Matrix.Invert(Track.World)))

@@ -3,6 +3,7 @@ namespace RenbeTec.Text
     public enum AnimatedTextMode
     {
         Typing,
-        Flash
+        Flash,
+        Off
     }
 }

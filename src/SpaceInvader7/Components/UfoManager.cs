@@ -6,6 +6,7 @@ namespace SpaceInvader7.Components
     using RenbeTec;
     using RenbeTec.Sprites;
     using RenbeTec.Text;
+    using SpaceInvader7.Screens;
 
     public class UfoManager_Serializable
     {
@@ -55,7 +56,7 @@ namespace SpaceInvader7.Components
             Sprite = new Sprite(SpriteSheet.Texture, SpriteSheet.UfoBounds, 1, TimeSpan.Zero)
             {
                 Alive = false,
-                SpriteType = SpriteType.Ufo,
+                SpriteType = (int)SpriteType.Ufo,
                 Position = new Vector2(GameRegions.UfoBounds.Left, GameRegions.UfoBounds.Top),
                 LifeSpan = TimeSpan.FromSeconds(LifeSeconds)
             };
@@ -108,7 +109,7 @@ namespace SpaceInvader7.Components
             _spriteManager.Sprites.Remove(Sprite);
             var explosionSprite = new Sprite(SpriteSheet.Texture, SpriteSheet.UfoExplosionBounds, 2, TimeSpan.FromSeconds(0.3))
             {
-                SpriteType = SpriteType.UfoExplosion,
+                SpriteType = (int)SpriteType.UfoExplosion,
                 Position = Sprite.Position,
                 LifeSpan = TimeSpan.FromSeconds(0.6),
                 Collidable = false,

@@ -28,6 +28,8 @@ namespace SpaceInvader7.Screens
         Ufo,
         UfoExplosion,
         Explosion,
+        UfoPlayerHit = UfoExplosion,
+        ExplosionEnemy = Explosion,
 
         BULLET_MIN = 49,
         Bullet,
@@ -35,6 +37,7 @@ namespace SpaceInvader7.Screens
         BulletStraight,
         BulletCross,
         BULLET_MAX,
+        StandardBullet = BulletStraight,
 
         Shield = 100,
         Ground
@@ -48,6 +51,15 @@ namespace SpaceInvader7.Screens
         CheckGame = 2,
         NagoyaBullet = 4,
         EnemyMoved = 8
+    }
+
+    [Flags]
+    public enum States
+    {
+        Alive = 0,
+        Dying = 16,
+        Dead = 32,
+        DyingOrDead = Dying | Dead
     }
 
     public struct Timers

@@ -12,6 +12,7 @@ using RenbeTec;
 using RenbeTec.Text;
 using RenbeTec.GameState;
 using RenbeTec.Sprites;
+using Joystick = SpaceInvader7.Components.Joystick;
 
 
 namespace SpaceInvader7.Screens

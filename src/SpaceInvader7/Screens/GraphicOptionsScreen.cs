@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework;
-using SpaceInvader7.Models;
 using RenbeTec.GameState;
 using RenbeTec.GameStateScreens;
 

@@ -34,7 +34,7 @@ namespace SpaceInvader7.Screens
 
             GameOptions.Instance.JoystickIsDigital = !GameOptions.Instance.JoystickIsDigital;
 
-            Components.Joystick.IsDigital = GameOptions.Instance.JoystickIsDigital;
+            SpaceInvader7.Components.Joystick.IsDigital = GameOptions.Instance.JoystickIsDigital;
 
             GameOptions.Save ();
 

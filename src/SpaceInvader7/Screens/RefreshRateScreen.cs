@@ -78,7 +78,7 @@ namespace SpaceInvader7.Screens
                 _fpsComponent = new FpsComponent (ScreenManager.Game)
                 {
                     Color = Color.White,
-                    BackgroundColor = Color.TransparentBlack
+                    BackgroundColor = Color.Transparent
                 };
                 _fpsComponent.Initialize ();
             }

@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using RenbeTec;
 using RenbeTec.Components.Buttons;
-using RenbeTec.Components.GameComponents;
 
 namespace RenbeTec.Components.Buttons {
 

@@ -236,7 +236,7 @@ namespace RenbeTec.Physics.Flags
             // The frustum is refreshed before the early return, so DrawStencilShadow culls against
             // this frame's view even when animation is skipped.
             _visibilityFrustum.Matrix = camera.View*VisibilityUpdateProjection;
-            if (!TotalVolumeBoundingSphere.Intersects(_visibilityFrustum))
+            if (!_visibilityFrustum.Intersects(TotalVolumeBoundingSphere))
             {
                 return;
             }

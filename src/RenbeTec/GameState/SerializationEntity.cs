@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace RenbeTec.GameState
+{
+    public class SerializationEntity
+    {
+        public List<object> Components = new List<object>();
+    }
+}

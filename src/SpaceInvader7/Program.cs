@@ -1,0 +1,13 @@
+namespace SpaceInvader7
+{
+    public static class Program
+    {
+        public static void Main()
+        {
+            using (var game = new Game1())
+            {
+                game.Run();
+            }
+        }
+    }
+}
