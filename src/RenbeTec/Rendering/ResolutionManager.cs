@@ -13,6 +13,7 @@ namespace RenbeTec.Rendering
         public static Matrix Scale { get; private set; } = Matrix.Identity;
         public static Matrix ScaleFit { get; private set; } = Matrix.Identity;
         public static Matrix ScaleFixed { get; private set; } = Matrix.Identity;
+        public static Vector2 VirtualSize { get; private set; } = new Vector2(800, 480);
 
         public static void SetResolution(int windowWidth, int windowHeight, int virtualWidth, int virtualHeight)
         {
@@ -21,6 +22,7 @@ namespace RenbeTec.Rendering
             float fit = Math.Min(scaleX, scaleY);
             float whole = fit >= 1f ? (float)Math.Floor(fit) : fit;
 
+            VirtualSize = new Vector2(virtualWidth, virtualHeight);
             Scale = Matrix.CreateScale(scaleX, scaleY, 1f);
             ScaleFit = Centred(fit, windowWidth, windowHeight, virtualWidth, virtualHeight);
             ScaleFixed = Centred(whole, windowWidth, windowHeight, virtualWidth, virtualHeight);
