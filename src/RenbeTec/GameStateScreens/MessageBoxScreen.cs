@@ -124,12 +124,14 @@ namespace RenbeTec.GameStateScreens
             float buttonsWidth = (HasAccept ? acceptSize.X : 0) + (HasReject ? rejectSize.X : 0) + 16;
             float buttonsHeight = Math.Max(HasAccept ? acceptSize.Y : 0, HasReject ? rejectSize.Y : 0);
 
-            Vector2 size = new Vector2(Math.Max(Math.Max(titleSize.X, messageSize.X), buttonsWidth),
-                                       titleSize.Y + messageSize.Y + buttonsHeight + 16) + Padding * 2;
+            Vector2 size = new Vector2(Math.Max(Math.Max(titleSize.X, messageSize.X), buttonsWidth) + Padding.X * 2,
+                                       titleSize.Y + messageSize.Y + buttonsHeight + Padding.Y * 4);
             Vector2 topLeft = (ResolutionManager.VirtualSize - size) / 2;
             Rectangle box = new Rectangle((int)topLeft.X, (int)topLeft.Y, (int)size.X, (int)size.Y);
+            Vector2 titlePosition = new Vector2(box.Center.X - titleSize.X / 2, box.Top + Padding.Y);
+            Vector2 messagePosition = new Vector2(box.Left + Padding.X, titlePosition.Y + titleSize.Y + Padding.Y);
 
-            int buttonsTop = box.Bottom - (int)Padding.Y - (int)buttonsHeight;
+            int buttonsTop = (int)(messagePosition.Y + messageSize.Y + Padding.Y);
             _acceptBounds = new Rectangle(box.Left + (int)Padding.X, buttonsTop, (int)acceptSize.X, (int)acceptSize.Y);
             _rejectBounds = new Rectangle(box.Right - (int)Padding.X - (int)rejectSize.X, buttonsTop, (int)rejectSize.X, (int)rejectSize.Y);
             if (!HasAccept)
@@ -147,8 +149,8 @@ namespace RenbeTec.GameStateScreens
             spriteBatch.Begin(SpriteSortMode.Deferred, null, null, null, null, null, ResolutionManager.Scale);
             spriteBatch.Draw(_blankTexture, new Rectangle(box.X - 2, box.Y - 2, box.Width + 4, box.Height + 4), Color.Gray * alpha);
             spriteBatch.Draw(_blankTexture, box, Color.Black * alpha);
-            spriteBatch.DrawString(font, _title, new Vector2(box.Center.X - titleSize.X / 2, box.Top + Padding.Y), Color.Yellow * alpha);
-            spriteBatch.DrawString(font, Message, new Vector2(box.Left + Padding.X, box.Top + Padding.Y + titleSize.Y + 8), Color.White * alpha);
+            spriteBatch.DrawString(font, _title, titlePosition, Color.Yellow * alpha);
+            spriteBatch.DrawString(font, Message, messagePosition, Color.White * alpha);
             if (HasAccept)
             {
                 DrawButton(spriteBatch, font, AcceptText, _acceptBounds, alpha);
