@@ -1,0 +1,300 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using RenbeTec;
+using RenbeTec.GameState;
+using RenbeTec.GameStateScreens;
+using RenbeTec.Sprites;
+using SpaceInvader7;
+using SpaceInvader7.Components;
+using SpaceInvader7.Screens;
+using Xunit;
+using Joystick = SpaceInvader7.Components.Joystick;
+
+namespace SpaceInvader7.Tests
+{
+    /// <summary>
+    /// The game's jobs, driven through Game1 as it joins its parts: input is fed through the screen
+    /// system and time advances in fixed steps.
+    /// </summary>
+    [Collection("Graphics")]
+    public class GameJobTests : IDisposable
+    {
+        private class GameInput : InputState
+        {
+            public KeyboardState Keyboard;
+            public GamePadState GamePad = GamePadState.Default;
+            public MouseState Mouse;
+            protected override KeyboardState ReadKeyboard() => Keyboard;
+            protected override GamePadState ReadGamePad(PlayerIndex playerIndex) => playerIndex == PlayerIndex.One ? GamePad : GamePadState.Default;
+            protected override MouseState ReadMouse() => Mouse;
+        }
+
+        private class StoredOptions : GameOptions
+        {
+            public static GameOptions Read() => Load();
+        }
+
+        private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+        private readonly GameInput _input = new GameInput();
+        private readonly StringWriter _console = new StringWriter();
+        private readonly TextWriter _stdout = Console.Out;
+        private static readonly List<Game> _stopped = new List<Game>();
+        private Game1 _game;
+        private TimeSpan _total;
+
+        private ScreenManager Manager => _game.Services.GetService<ScreenManager>();
+        private GameplayScreen Gameplay => Manager.GetScreen<GameplayScreen>();
+        private GameState State => (GameState)typeof(GameplayScreen).GetField("_gameState", Private).GetValue(Gameplay);
+        private GameScreen Top => ((List<GameScreen>)typeof(ScreenManager).GetField("_screens", Private).GetValue(Manager)).Last();
+
+        public GameJobTests()
+        {
+            ClearStorage();
+            Purchasing.NumTrials = 0;
+            Purchasing.TrialTime = 0;
+            typeof(Purchasing).GetField("_isTrialMode", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            GameOptions.Instance.EffectSettings = new EffectSettings();
+            GameOptions.Instance.SetShowChangesDialogForCurrentVersion(false);
+            Console.SetOut(_console);
+        }
+
+        public void Dispose()
+        {
+            Console.SetOut(_stdout);
+            StopGame();
+            ClearStorage();
+        }
+
+        // The game keeps some state in statics; a second game in the same process starts without it.
+        private void StopGame()
+        {
+            if (_game != null)
+            {
+                _stopped.Add(_game);
+            }
+            typeof(Joystick).GetField("AutoPlayComplete", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            ((List<SoundEffectInstance>)typeof(SoundManager).GetField("_dumDums", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+        }
+
+        private static void ClearStorage()
+        {
+            using (IsolatedStorageFile storage = GameStorage.GetStore())
+            {
+                foreach (string file in storage.GetFileNames("ScreenManager*"))
+                {
+                    storage.DeleteFile(file);
+                }
+            }
+        }
+
+        private void Start()
+        {
+            _game = new Game1();
+            _game.RunOneFrame();
+            Manager.InputState = _input;
+        }
+
+        private void Step(int frames = 1)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                TimeSpan dt = TimeSpan.FromSeconds(1 / 30.0);
+                _total += dt;
+                GameTime gameTime = new GameTime(_total, dt);
+                foreach (IUpdateable component in _game.Components.OfType<IUpdateable>().Where(c => c.Enabled).OrderBy(c => c.UpdateOrder).ToList())
+                {
+                    component.Update(gameTime);
+                }
+                foreach (IDrawable component in _game.Components.OfType<IDrawable>().Where(c => c.Visible).OrderBy(c => c.DrawOrder).ToList())
+                {
+                    component.Draw(gameTime);
+                }
+            }
+        }
+
+        private bool StepUntil(Func<bool> condition, int maxFrames)
+        {
+            for (int i = 0; i < maxFrames && !condition(); i++)
+            {
+                Step();
+            }
+            return condition();
+        }
+
+        private void Press(Keys key)
+        {
+            _input.Keyboard = new KeyboardState(key);
+            Step();
+            _input.Keyboard = new KeyboardState();
+            Step();
+        }
+
+        private void Hold(Keys key, int frames)
+        {
+            _input.Keyboard = new KeyboardState(key);
+            Step(frames);
+            _input.Keyboard = new KeyboardState();
+        }
+
+        private void Click(int x, int y)
+        {
+            _input.Mouse = new MouseState(x, y, 0, ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+            Step();
+            _input.Mouse = new MouseState(x, y, 0, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+            Step(2);
+        }
+
+        // Moves the top menu's selection to the entry whose text starts with the prefix and selects it.
+        private void Choose(string prefix)
+        {
+            MenuScreen menu = (MenuScreen)Top;
+            var entries = (List<MenuEntry>)typeof(MenuScreen).GetField("_menuEntries", Private).GetValue(menu);
+            FieldInfo selected = typeof(MenuScreen).GetField("_selectedEntry", Private);
+            Assert.Contains(entries, e => e.Text.StartsWith(prefix));
+            while (!entries[(int)selected.GetValue(menu)].Text.StartsWith(prefix))
+            {
+                Press(Keys.Down);
+            }
+            Press(Keys.Enter);
+            Step(20);
+        }
+
+        private void StartOnePlayerGame()
+        {
+            Start();
+            Press(Keys.Enter);
+            Step(20);
+            Press(Keys.D1);
+            Assert.IsType<PhoneMessageBox>(Top);
+            Press(Keys.Enter);
+            Assert.True(StepUntil(() => State == GameState.Playing, 400));
+        }
+
+        [Fact]
+        public void G1_StartUpShowsTheSplashThenLeadsToTheAttractMode()
+        {
+            GameOptions.Instance.IsAppFirstLoad = false;
+            GameOptions.Instance.IsAppUpdated = true;
+            GameOptions.Instance.SetShowChangesDialogForCurrentVersion(true);
+            Start();
+
+            Assert.Equal(new Point(800, 480), new Point(_game.GraphicsDevice.PresentationParameters.BackBufferWidth, _game.GraphicsDevice.PresentationParameters.BackBufferHeight));
+            Assert.IsType<PhoneMessageBox>(Top);
+            Assert.False(GameOptions.Instance.GetShowChangesDialogForCurrentVersion());
+            Press(Keys.Enter);
+            Step(10);
+            Assert.IsType<SplashScreen>(Top);
+            Assert.True(Purchasing.IsTrialMode);
+
+            Press(Keys.Enter);
+            Assert.True(StepUntil(() => Manager.GetScreen<SplashScreen>() == null, 30));
+            Assert.Equal(GameState.AttractMode, State);
+            Assert.True(Gameplay.Components.OfType<AttractPage1>().Single().Enabled);
+        }
+
+        [Fact]
+        public void G2_AttractModeRunsBothPagesAndTheDemoThenTheSplash()
+        {
+            Start();
+            Press(Keys.Enter);
+            AttractPage2 page2 = Gameplay.Components.OfType<AttractPage2>().Single();
+            Assert.True(StepUntil(() => page2.Enabled, 3000));
+            Assert.True(StepUntil(() => State != GameState.AttractMode, 3000));
+            Assert.True(Gameplay.CurrentPlayer.IsRobot);
+            Assert.True(StepUntil(() => Manager.GetScreen<SplashScreen>() != null, 20000));
+        }
+
+        [Fact]
+        public void G3_OnePlayerGameMovesFiresScoresAndEndsWithTheChallenge()
+        {
+            StartOnePlayerGame();
+            Assert.Equal(1, Purchasing.NumTrials);
+            PlayerManager player = Gameplay.CurrentPlayer;
+            float x = player.Sprite.Position.X;
+            Hold(Keys.X, 25);
+            Assert.True(player.Sprite.Position.X > x);
+            Press(Keys.M);
+            Assert.True(player.ShotInPlay);
+            _input.Keyboard = new KeyboardState(Keys.M);
+            Assert.True(StepUntil(() => player.Score > 0, 300));
+            _input.Keyboard = new KeyboardState();
+
+            player.LivesRemaining = 1;
+            Sprite bullet = new Sprite { SpriteType = (int)SpriteType.BulletStraight, Alive = true };
+            Gameplay.SpriteCollision(player.Sprite, bullet);
+            Assert.Equal(GameState.PlayerDead, State);
+            Assert.True(StepUntil(() => Top is ChallengeScreen, 1000));
+            Assert.Equal(GameState.AttractMode, State);
+        }
+
+        [Fact]
+        public void G4_TwoPlayerGameSwapsPlayersAndKeepsEachField()
+        {
+            Start();
+            Press(Keys.Enter);
+            Step(20);
+            Press(Keys.D2);
+            Press(Keys.Enter);
+            Assert.True(StepUntil(() => State == GameState.Playing, 400));
+            Gameplay.CurrentPlayer.BumpScore(70);
+            Gameplay.SpriteCollision(Gameplay.CurrentPlayer.Sprite, new Sprite { SpriteType = (int)SpriteType.BulletCross, Alive = true });
+
+            Assert.True(StepUntil(() => State == GameState.PlayerSwapping, 200));
+            Assert.Equal(0, Gameplay.CurrentPlayer.Score);
+            Assert.True(StepUntil(() => State == GameState.Playing, 400));
+            Gameplay.SpriteCollision(Gameplay.CurrentPlayer.Sprite, new Sprite { SpriteType = (int)SpriteType.BulletCross, Alive = true });
+            Assert.True(StepUntil(() => State == GameState.PlayerSwapping, 200));
+            Assert.Equal(70, Gameplay.CurrentPlayer.Score);
+            Assert.Equal(2, Gameplay.CurrentPlayer.LivesRemaining);
+        }
+
+        [Fact]
+        public void G5_PauseMenuQuitsTheGameAfterConfirmation()
+        {
+            StartOnePlayerGame();
+            Press(Keys.Escape);
+            Assert.IsType<PauseMenuScreen>(Top);
+            Assert.Equal(GameState.Playing, State);
+            Step(20);
+            Choose("Quit game");
+            Assert.IsType<PhoneMessageBox>(Top);
+            Press(Keys.Enter);
+            Step(30);
+            Assert.IsType<SplashScreen>(Top);
+            Assert.Null(Manager.GetScreen<PauseMenuScreen>());
+            Assert.False(Gameplay.GameInProgress);
+        }
+
+        [Fact]
+        public void G6_SaveAndQuitPutsTheGameBackAtTheNextStart()
+        {
+            StartOnePlayerGame();
+            Gameplay.CurrentPlayer.BumpScore(120);
+            Press(Keys.Escape);
+            Step(20);
+            Choose("Save and Quit App");
+            Press(Keys.Escape);
+            Step(10);
+            Press(Keys.Enter);
+            typeof(Game1).GetMethod("OnExiting", Private).Invoke(_game, new object[] { _game, new ExitingEventArgs() });
+            StopGame();
+
+            Start();
+            Assert.IsType<PauseMenuScreen>(Top);
+            Assert.Null(Manager.GetScreen<SplashScreen>());
+            Assert.Equal(120, Gameplay.CurrentPlayer.Score);
+            Step(20);
+            Choose("Return to game");
+            Assert.True(Gameplay.IsActive);
+            Assert.True(Gameplay.GameInProgress);
+        }
+    }
+}
