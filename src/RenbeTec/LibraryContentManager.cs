@@ -9,7 +9,7 @@ namespace RenbeTec
 
         public static ContentManager GetInstance(IServiceProvider service)
         {
-            if (_instance == null)
+            if (_instance == null || _instance.ServiceProvider != service)
             {
                 _instance = new ContentManager(service);
                 _instance.RootDirectory = "Content";

@@ -103,6 +103,7 @@ namespace RenbeTec.Collisions
 		                Vector3.Transform(ref verts[i], ref world, out verts[i]);
 	                }
 					// add them to the collision mesh
+					vertexCount = vertices.Count;
 					vertices.AddRange(verts);
                     if (modelMeshPart.IndexBuffer.IndexElementSize != IndexElementSize.SixteenBits)
                     {

@@ -118,7 +118,7 @@ namespace RenbeTec.Physics.Vehicles
 			
 			if (rpm <= RpmOptimal)
 			{
-				return Math.Max(0, EaseOut((rpm - RpmStart) * (1 / RpmOptimal), TorqueStart, TorqueMax - TorqueStart));
+				return Math.Max(0, EaseOut((rpm - RpmStart) * (1 / (RpmOptimal - RpmStart)), TorqueStart, TorqueMax - TorqueStart));
 			}
 
 			return Math.Max(0, EaseIn((rpm - RpmOptimal) * (1 / (RpmRedLine - RpmOptimal)), TorqueMax, -(TorqueMax - TorqueEnd)));
@@ -265,7 +265,7 @@ namespace RenbeTec.Physics.Vehicles
 			if (!IsRearSlipping)
 			{
 				forceResist.X = -(ForceRollingResistance + DragFront * ForceDragLong);
-				forceResist.Y = -(ForceRollingResistance + DragSide * ForceDragSide);
+				forceResist.Y = -(CoeffRollingResistance * VelocityLocal.Y + DragSide * ForceDragSide);
 			}
 			
 			Vector2 forceTotal = Vector2.Zero;
