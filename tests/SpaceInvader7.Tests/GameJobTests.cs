@@ -46,7 +46,6 @@ namespace SpaceInvader7.Tests
         private readonly GameInput _input = new GameInput();
         private readonly StringWriter _console = new StringWriter();
         private readonly TextWriter _stdout = Console.Out;
-        private static readonly List<Game> _stopped = new List<Game>();
         private Game1 _game;
         private TimeSpan _total;
 
@@ -76,10 +75,7 @@ namespace SpaceInvader7.Tests
         // The game keeps some state in statics; a second game in the same process starts without it.
         private void StopGame()
         {
-            if (_game != null)
-            {
-                _stopped.Add(_game);
-            }
+            _game?.Dispose();
             typeof(Joystick).GetField("AutoPlayComplete", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             ((List<SoundEffectInstance>)typeof(SoundManager).GetField("_dumDums", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         }
