@@ -114,7 +114,7 @@ namespace SpaceInvader7
             _score += value;
             _scoreExtra += value;
 
-            if (_scoreExtra > ExtraLifeScore)
+            if (_scoreExtra >= ExtraLifeScore)
             {
                 _scoreExtra -= ExtraLifeScore;
                 BumpLivesRemaining(1);

@@ -292,5 +292,205 @@ namespace SpaceInvader7.Tests
             Assert.True(Gameplay.IsActive);
             Assert.True(Gameplay.GameInProgress);
         }
+    
+
+        private void OpenFromPause(params string[] entries)
+        {
+            Press(Keys.Escape);
+            Step(20);
+            foreach (string entry in entries)
+            {
+                Choose(entry);
+            }
+        }
+
+        private Effect ScanlineEffect => (Effect)typeof(GameplayScreen).GetField("_scanlineEffect", Private).GetValue(Gameplay);
+
+        [Fact]
+        public void G7_GraphicOptionsAreSavedAndAppliedAtOnce()
+        {
+            GameOptions.Instance.HasColor = GameOptions.Instance.ShowCabinet = true;
+            Start();
+            OpenFromPause("GAME OPTIONS", "Graphic Options");
+            Choose("Color");
+            Assert.False(GameOptions.Instance.HasColor);
+            Assert.Equal(SpriteSheet.NoColor, SpriteSheet.ColorMain);
+            Choose("Show Cabinet");
+            Assert.False(_game.Services.GetService<ArcadeCabinetComponent>().Visible);
+            Assert.False(StoredOptions.Read().ShowCabinet);
+            Choose("Color");
+            Choose("Show Cabinet");
+            Assert.Equal(SpriteSheet.ColorSheet.ColorMain, SpriteSheet.ColorMain);
+        }
+
+        [Fact]
+        public void G8_EffectOptionsChooseTheScanlineTechniqueAndReset()
+        {
+            Start();
+            Assert.Equal("NoScanlines", ScanlineEffect.CurrentTechnique.Name);
+            OpenFromPause("GAME OPTIONS", "Graphic Options", "Effects");
+            Choose("Effects");
+            Assert.Equal("DotMatrix", ScanlineEffect.CurrentTechnique.Name);
+            Choose("Type");
+            Assert.Equal(EffectType.LinesHoriz, StoredOptions.Read().EffectSettings.EffectType);
+            Assert.Equal("LinesHoriz", ScanlineEffect.CurrentTechnique.Name);
+            Choose("Reset");
+            Press(Keys.Enter);
+            Step(10);
+            Assert.False(GameOptions.Instance.EffectSettings.IsEffectsEnabled);
+            Assert.Equal("NoScanlines", ScanlineEffect.CurrentTechnique.Name);
+        }
+
+        [Fact]
+        public void G9_ScreenOptionsChangeRefreshRateCalibrationAndAspect()
+        {
+            GameOptions.Instance.TargetRefreshRate = 60;
+            GameOptions.Instance.TVMode = TVMode.Full;
+            GameOptions.Instance.AspectRatio = RenbeTec.Rendering.AspectRatio.Fit;
+            Start();
+            int height = GameRegions.ScreenBounds.Height;
+            OpenFromPause("GAME OPTIONS", "Graphic Options", "Screen", "Refresh Rate", "INC");
+            Assert.Equal(61, GameOptions.Instance.TargetRefreshRate);
+            Assert.Equal(TimeSpan.FromSeconds(1.0 / 61), _game.TargetElapsedTime);
+            Choose("Reset");
+            Press(Keys.Enter);
+            Step(10);
+            Assert.Equal(GameOptions.Instance.TargetRefreshRateDefault, GameOptions.Instance.TargetRefreshRate);
+            Press(Keys.Escape);
+            Step(20);
+            Choose("TV Calibration");
+            Choose("Mode2");
+            Assert.Equal(height - 60, GameRegions.ScreenBounds.Height);
+            Choose("Full");
+            Press(Keys.Escape);
+            Step(20);
+            Choose("Aspect Ratio");
+            Assert.Equal(RenbeTec.Rendering.AspectRatio.Stretch, StoredOptions.Read().AspectRatio);
+        }
+
+        [Fact]
+        public void G10_JoystickOptionsSwitchArcadeAndAnalog()
+        {
+            GameOptions.Instance.JoystickIsDigital = true;
+            Start();
+            OpenFromPause("GAME OPTIONS", "Joystick Options", "Joystick");
+            Assert.False(Joystick.IsDigital);
+            Choose("JOYSTICK Controls");
+            Assert.IsType<PhoneMessageBox>(Top);
+            Press(Keys.Enter);
+            Step(10);
+            Assert.IsType<JoystickOptionsScreen>(Top);
+            Choose("Joystick");
+            Assert.True(Joystick.IsDigital);
+        }
+
+        [Fact]
+        public void G11_VolumeSliderSetsTheVolumeAndCancelRestoresIt()
+        {
+            GameOptions.Instance.MasterVolume = 0.1f;
+            Start();
+            OpenFromPause("GAME OPTIONS", "Volume Control");
+            Click(400, 200);
+            Assert.True(SoundEffect.MasterVolume > 0.8f);
+            Press(Keys.Escape);
+            Step(10);
+            Assert.Equal(0.1f, SoundEffect.MasterVolume, 3);
+            Choose("Volume Control");
+            Click(400, 260);
+            float volume = SoundEffect.MasterVolume;
+            Press(Keys.Enter);
+            Step(10);
+            Assert.InRange(volume, 0.3f, 0.6f);
+            Assert.Equal(volume, StoredOptions.Read().MasterVolume, 3);
+        }
+
+        [Fact]
+        public void G12_StoreLinksAreHandedToTheAndroidStandIn()
+        {
+            Start();
+            OpenFromPause("OTHER GAMES");
+            Assert.Contains("action=android.intent.action.VIEW, data=https://garletec.itch.io", _console.ToString());
+            Choose("Unlock full game");
+            Press(Keys.Enter);
+            Step(10);
+            Assert.Contains("data=" + Purchasing.StoreUrlInsertCoin, _console.ToString());
+        }
+
+        [Fact]
+        public void G13_ChallengeSavesTheHiScoreScreenAndSharesIt()
+        {
+            Start();
+            OpenFromPause("Challenge Friends");
+            Assert.IsType<ChallengeScreen>(Top);
+            Press(Keys.Enter);
+            string shared = _console.ToString();
+            Assert.Contains("action=android.intent.action.SEND", shared);
+            string path = shared.Substring(shared.IndexOf("file://") + 7).Split(' ')[0];
+            using (FileStream png = File.OpenRead(path))
+            {
+                Assert.Equal(GameRegions.DoubleGameBounds.Width, Texture2D.FromStream(_game.GraphicsDevice, png).Width);
+            }
+        }
+
+        [Fact]
+        public void G14_TrialRunsOutAndCountsItsTrials()
+        {
+            StartOnePlayerGame();
+            float time = Purchasing.TrialTime;
+            Step(30);
+            Assert.Equal(time + 1, Purchasing.TrialTime, 2);
+            Assert.Equal((Purchasing.MaxTrialTime - Purchasing.TrialTime).ToString("000"), Purchasing.CreditsInfo);
+            Purchasing.TrialTime = Purchasing.MaxTrialTime - 0.05f;
+            Step(3);
+            Assert.Equal("Insert Coin", typeof(MessageBoxScreen).GetField("_title", Private).GetValue(Top));
+            Press(Keys.Escape);
+            Step(30);
+            Assert.IsType<SplashScreen>(Top);
+
+            Purchasing.NumTrials = Purchasing.MaxTrials;
+            Press(Keys.Enter);
+            Step(20);
+            Press(Keys.D1);
+            Assert.Equal("INSERT COIN", typeof(MessageBoxScreen).GetField("_title", Private).GetValue(Top));
+            Press(Keys.Escape);
+            Step(10);
+
+            Purchasing.IsTrialMode = false;
+            Assert.Equal("Coin inserted successfully!", typeof(MessageBoxScreen).GetField("_title", Private).GetValue(Top));
+            Assert.Equal("FULL", Purchasing.CreditsInfo);
+        }
+
+        [Fact]
+        public void G15_HiScoreAndOptionsPersistAcrossRuns()
+        {
+            GameOptions.Instance.HiScore = 0;
+            StartOnePlayerGame();
+            typeof(Purchasing).GetField("_isTrialMode", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            Gameplay.SpriteCollision(new Sprite { SpriteType = (int)SpriteType.Bullet, Alive = true }, new Sprite { SpriteType = (int)SpriteType.Enemy1, Alive = true });
+            Assert.Equal(30, Gameplay.HighScore);
+            typeof(Game1).GetMethod("OnExiting", Private).Invoke(_game, new object[] { _game, new ExitingEventArgs() });
+            Assert.Equal(30, StoredOptions.Read().HiScore);
+        }
+
+        [Fact]
+        public void ScoresFollowTheInvaderRowTheUfoTableAndGiveAnExtraLife()
+        {
+            StartOnePlayerGame();
+            PlayerManager player = Gameplay.CurrentPlayer;
+            int score = player.Score;
+            foreach (SpriteType row in new[] { SpriteType.Enemy1, SpriteType.Enemy2, SpriteType.Enemy3 })
+            {
+                Gameplay.SpriteCollision(new Sprite { SpriteType = (int)SpriteType.Bullet, Alive = true }, new Sprite { SpriteType = (int)row, Alive = true });
+            }
+            Assert.Equal(score + 60, player.Score);
+
+            _input.Keyboard = new KeyboardState(Keys.M);
+            Assert.True(StepUntil(() => player.ShotsTaken == 1, 30));
+            Gameplay.SpriteCollision(new Sprite { SpriteType = (int)SpriteType.Bullet, Alive = true }, new Sprite { SpriteType = (int)SpriteType.Ufo, Alive = true });
+            Assert.Equal(score + 160, player.Score);
+
+            player.BumpScore(1500 - (player.Score - score) % 1500);
+            Assert.Equal(4, player.LivesRemaining);
+        }
     }
 }
