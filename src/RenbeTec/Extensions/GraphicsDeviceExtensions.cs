@@ -4,20 +4,9 @@ namespace RenbeTec.Extensions
 {
     public static class GraphicsDeviceExtensions
     {
-        private static readonly DepthStencilState _stencilWriteDss = new DepthStencilState
-        {
-            DepthBufferEnable = true,
-            DepthBufferWriteEnable = false,
-            StencilEnable = true,
-            StencilFunction = CompareFunction.Always,
-            StencilPass = StencilOperation.Replace,
-            ReferenceStencil = 1
-        };
-
-        private static readonly BlendState _noColorWriteBs = new BlendState
-        {
-            ColorWriteChannels = ColorWriteChannels.None
-        };
+        // State objects bind to the first device that uses them, so each device gets its own.
+        private static DepthStencilState _stencilWriteDss;
+        private static BlendState _noColorWriteBs;
 
         /// <summary>
         /// What is drawn until EndStencilDrawing marks the stencil buffer with 1 and leaves the colour
@@ -25,6 +14,19 @@ namespace RenbeTec.Extensions
         /// </summary>
         public static void BeginStencilDrawing(this GraphicsDevice graphicsDevice, RasterizerState rasterizerState)
         {
+            if (_stencilWriteDss == null || _stencilWriteDss.GraphicsDevice != graphicsDevice)
+            {
+                _stencilWriteDss = new DepthStencilState
+                {
+                    DepthBufferEnable = true,
+                    DepthBufferWriteEnable = false,
+                    StencilEnable = true,
+                    StencilFunction = CompareFunction.Always,
+                    StencilPass = StencilOperation.Replace,
+                    ReferenceStencil = 1
+                };
+                _noColorWriteBs = new BlendState { ColorWriteChannels = ColorWriteChannels.None };
+            }
             graphicsDevice.DepthStencilState = _stencilWriteDss;
             graphicsDevice.BlendState = _noColorWriteBs;
             graphicsDevice.RasterizerState = rasterizerState;
