@@ -44,6 +44,7 @@ namespace RenbeTec.GameStateScreens
             _buttons = buttons;
             Message = message;
             IsPopup = true;
+            IsSerializable = false;
             EnabledGestures = GestureType.Tap;
             TransitionOnTime = TimeSpan.FromSeconds(0.2);
             TransitionOffTime = TimeSpan.FromSeconds(0.2);
