@@ -90,8 +90,12 @@ namespace SpaceInvader7.Tests
             return _game.GraphicsDevice;
         }
 
+        // Kept, like the games: a component finalized off the game's thread blocks waiting for it.
+        static readonly List<IGameComponent> _components = new List<IGameComponent>();
+
         static T Init<T>(T component) where T : IGameComponent
         {
+            _components.Add(component);
             component.Initialize();
             return component;
         }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -29,14 +27,6 @@ namespace SpaceInvader7.Tests
                 Screens = new ScreenManager(this);
                 Components.Add(Screens);
                 RunOneFrame();
-            }
-
-            // A game made after another was disposed crashes the test host now and then (SIGSEGV)
-            // once the GL dispatch library has been unloaded and loaded again: hold it loaded.
-            [ModuleInitializer]
-            internal static void KeepGlDispatchLoaded()
-            {
-                NativeLibrary.TryLoad("libGLdispatch.so.0", out _);
             }
         }
 

@@ -68,8 +68,12 @@ namespace RenbeTec.Components
             _currentPosition += gameTime.ElapsedGameTime;
             while (Enabled && _currentPosition >= Delay)
             {
-                _currentPosition = Delay > TimeSpan.Zero ? _currentPosition - Delay : TimeSpan.Zero;
+                _currentPosition -= Delay;
                 Tick?.Invoke(this, new TimerComponentEventArgs(_runningTime));
+                if (Delay <= TimeSpan.Zero)
+                {
+                    break;
+                }
             }
 
             if (Duration > TimeSpan.Zero && _runningTime >= Duration)

@@ -170,16 +170,16 @@ namespace RenbeTec.Sprites
 		public Sprite()
 		{
 		}
+
+		public Sprite(Texture2D texture, Rectangle frame)
+			: this(texture, frame, 1, TimeSpan.Zero)
+		{
+		}
 		/// <summary>
 		/// Frames are cut side by side along one row. An initial frame of (0, 0, 32, 32) with
 		/// totalFrames 3 gives rectangles at X 0, 32 and 64. The collision box starts as the
 		/// initial frame, and animation runs forward.
 		/// </summary>
-		public Sprite(Texture2D texture, Rectangle frame)
-			: this(texture, frame, 1, TimeSpan.Zero)
-		{
-		}
-
 		public Sprite(Texture2D texture, Rectangle initialFrame, int totalFrames, TimeSpan frameDelay)
 		{
 			_texture = texture;
