@@ -61,8 +61,8 @@ namespace RenbeTec.Components
                         isoStore.CreateDirectory(_folderName);
                     }
 
-                    var fileCount = isoStore.GetFileNames(string.Format(@"{0}\*", _folderName)).Length;
-                    var filename = string.Format(@"{0}\{1}{2}.png", _folderName, _shotName, fileCount);
+                    var fileCount = isoStore.GetFileNames(string.Format(@"{0}/*", _folderName)).Length;
+                    var filename = string.Format(@"{0}/{1}{2}.png", _folderName, _shotName, fileCount);
 
                     //Write the file to isolated storage
                     using (var stream = isoStore.CreateFile(filename))
