@@ -12,8 +12,7 @@ namespace RenbeTec.Debugging
     public class FpsComponent : DrawableGameComponent
     {
         private SpriteBatch _spriteBatch;
-        private SpriteFont _font;
-        private Texture2D _blankTexture;
+        private ScreenManager _screenManager;
         private TimeSpan _elapsed;
         private int _frames;
 
@@ -30,9 +29,7 @@ namespace RenbeTec.Debugging
         protected override void LoadContent()
         {
             _spriteBatch = new SpriteBatch(GraphicsDevice);
-            _font = Game.Services.GetService<ScreenManager>().DebugFont;
-            _blankTexture = new Texture2D(GraphicsDevice, 1, 1);
-            _blankTexture.SetData(new[] { Color.White });
+            _screenManager = Game.Services.GetService<ScreenManager>();
         }
 
         public override void Update(GameTime gameTime)
@@ -51,11 +48,11 @@ namespace RenbeTec.Debugging
             _frames++;
 
             string text = string.Format("FPS: {0:F1}", FpsValue);
-            Vector2 size = _font.MeasureString(text);
+            Vector2 size = _screenManager.DebugFont.MeasureString(text);
 
             _spriteBatch.Begin(SpriteSortMode.Deferred, null, null, null, null, null, ResolutionManager.Scale);
-            _spriteBatch.Draw(_blankTexture, new Rectangle((int)Position.X, (int)Position.Y, (int)size.X, (int)size.Y), BackgroundColor);
-            _spriteBatch.DrawString(_font, text, Position, Color);
+            _spriteBatch.Draw(_screenManager.BlankTexture, new Rectangle((int)Position.X, (int)Position.Y, (int)size.X, (int)size.Y), BackgroundColor);
+            _spriteBatch.DrawString(_screenManager.DebugFont, text, Position, Color);
             _spriteBatch.End();
         }
     }

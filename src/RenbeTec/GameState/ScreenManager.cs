@@ -20,13 +20,13 @@ namespace RenbeTec.GameState
 
         private readonly List<GameScreen> _screens = new List<GameScreen>();
         private readonly List<GameScreen> _screensToUpdate = new List<GameScreen>();
-        private Texture2D _blankTexture;
         private bool _isInitialized;
 
         public SpriteBatch SpriteBatch { get; private set; }
         public SpriteFont Font { get; private set; }
         public SpriteFont DebugFont { get; private set; }
         public InputState InputState { get; set; } = new InputState();
+        internal Texture2D BlankTexture { get; private set; }
 
         public Viewport DefaultViewport
         {
@@ -53,8 +53,8 @@ namespace RenbeTec.GameState
             SpriteBatch = new SpriteBatch(GraphicsDevice);
             Font = Game.Content.Load<SpriteFont>("Fonts/MenuFont");
             DebugFont = Game.Content.Load<SpriteFont>("Fonts/DebugFont");
-            _blankTexture = new Texture2D(GraphicsDevice, 1, 1);
-            _blankTexture.SetData(new[] { Color.White });
+            BlankTexture = new Texture2D(GraphicsDevice, 1, 1);
+            BlankTexture.SetData(new[] { Color.White });
 
             foreach (GameScreen screen in _screens.ToArray())
             {
@@ -165,7 +165,7 @@ namespace RenbeTec.GameState
             Viewport viewport = GraphicsDevice.Viewport;
 
             SpriteBatch.Begin();
-            SpriteBatch.Draw(_blankTexture, new Rectangle(0, 0, viewport.Width, viewport.Height), Color.Black * alpha);
+            SpriteBatch.Draw(BlankTexture, new Rectangle(0, 0, viewport.Width, viewport.Height), Color.Black * alpha);
             SpriteBatch.End();
         }
 

@@ -16,7 +16,6 @@ namespace RenbeTec.GameStateScreens
     {
         private readonly string _title;
         private readonly MessageBoxButton _buttons;
-        private Texture2D _blankTexture;
         private Rectangle _acceptBounds;
         private Rectangle _rejectBounds;
 
@@ -48,12 +47,6 @@ namespace RenbeTec.GameStateScreens
             EnabledGestures = GestureType.Tap;
             TransitionOnTime = TimeSpan.FromSeconds(0.2);
             TransitionOffTime = TimeSpan.FromSeconds(0.2);
-        }
-
-        public override void LoadContent()
-        {
-            _blankTexture = new Texture2D(ScreenManager.GraphicsDevice, 1, 1);
-            _blankTexture.SetData(new[] { Color.White });
         }
 
         public override void HandleInput(InputState input)
@@ -148,8 +141,8 @@ namespace RenbeTec.GameStateScreens
             ScreenManager.FadeBackBufferToBlack(alpha * 2 / 3);
 
             spriteBatch.Begin(SpriteSortMode.Deferred, null, null, null, null, null, ResolutionManager.Scale);
-            spriteBatch.Draw(_blankTexture, new Rectangle(box.X - 2, box.Y - 2, box.Width + 4, box.Height + 4), Color.Gray * alpha);
-            spriteBatch.Draw(_blankTexture, box, Color.Black * alpha);
+            spriteBatch.Draw(ScreenManager.BlankTexture, new Rectangle(box.X - 2, box.Y - 2, box.Width + 4, box.Height + 4), Color.Gray * alpha);
+            spriteBatch.Draw(ScreenManager.BlankTexture, box, Color.Black * alpha);
             spriteBatch.DrawString(font, _title, titlePosition, Color.Yellow * alpha);
             spriteBatch.DrawString(font, Message, messagePosition, Color.White * alpha);
             if (HasAccept)
@@ -167,7 +160,7 @@ namespace RenbeTec.GameStateScreens
 
         private void DrawButton(SpriteBatch spriteBatch, SpriteFont font, string text, Rectangle bounds, float alpha)
         {
-            spriteBatch.Draw(_blankTexture, bounds, Color.DarkGreen * alpha);
+            spriteBatch.Draw(ScreenManager.BlankTexture, bounds, Color.DarkGreen * alpha);
             spriteBatch.DrawString(font, text, new Vector2(bounds.X + 12, bounds.Y + 4), Color.White * alpha);
         }
     }
