@@ -398,7 +398,8 @@ namespace SpaceInvader7.Tests
             Choose("Volume Control");
             Click(400, 260);
             float volume = SoundEffect.MasterVolume;
-            Press(Keys.Enter);
+            Rectangle ok = (Rectangle)typeof(MessageBoxScreen).GetField("_acceptBounds", Private).GetValue(Top);
+            Click(ok.Center.X, ok.Center.Y);
             Step(10);
             Assert.InRange(volume, 0.3f, 0.6f);
             Assert.Equal(volume, StoredOptions.Read().MasterVolume, 3);
@@ -470,6 +471,18 @@ namespace SpaceInvader7.Tests
             Assert.Equal(30, Gameplay.HighScore);
             typeof(Game1).GetMethod("OnExiting", Private).Invoke(_game, new object[] { _game, new ExitingEventArgs() });
             Assert.Equal(30, StoredOptions.Read().HiScore);
+        }
+
+        [Fact]
+        public void G16_GameplayOptionsToggleSpookedInvaders()
+        {
+            GameOptions.Instance.InvadersGetSpooked = false;
+            Start();
+            OpenFromPause("GAME OPTIONS", "Gameplay Options", "Spooked Invaders");
+            Assert.True(GameOptions.Instance.InvadersGetSpooked);
+            Assert.True(StoredOptions.Read().InvadersGetSpooked);
+            var entries = (List<MenuEntry>)typeof(MenuScreen).GetField("_menuEntries", Private).GetValue(Top);
+            Assert.Contains(entries, e => e.Text == "Spooked Invaders: ON");
         }
 
         [Fact]

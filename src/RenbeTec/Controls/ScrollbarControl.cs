@@ -8,8 +8,8 @@ namespace RenbeTec.Controls
 {
     /// <summary>
     /// A bar whose thumb a finger (or the mouse) drags. Value is the thumb's position as a fraction of
-    /// the game's height; Offset is its x position, and a touch within half the length of it moves
-    /// the thumb.
+    /// the game's height; Offset is its x position, and a touch on the bar, within half the thumb's
+    /// width of it, moves the thumb.
     /// </summary>
     public class ScrollbarControl : Control
     {
@@ -38,7 +38,7 @@ namespace RenbeTec.Controls
                     continue;
                 }
 
-                if (System.Math.Abs(touch.Position.X - Offset) <= _length / 2f)
+                if (System.Math.Abs(touch.Position.X - Offset) <= _thumbSize.X / 2f)
                 {
                     Value = touch.Position.Y / ResolutionManager.VirtualSize.Y;
                 }

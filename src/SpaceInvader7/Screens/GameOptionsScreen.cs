@@ -39,6 +39,12 @@ namespace SpaceInvader7.Screens
 					ScreenManager.AddScreen(new JoystickOptionsScreen(), ControllingPlayer);
 				};
 
+				var gameplayMenuEntry = CreateMenuEntry("Gameplay Options >");
+				gameplayMenuEntry.Selected += (s, e) =>
+				{
+					ScreenManager.AddScreen(new GameplayOptionsScreen(), ControllingPlayer);
+				};
+
 				var volumeMenuEntry = CreateMenuEntry("Volume Control >");
 				volumeMenuEntry.Selected += (s, e) =>
 				{
