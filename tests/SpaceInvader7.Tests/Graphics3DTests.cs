@@ -292,9 +292,17 @@ namespace SpaceInvader7.Tests
             pixels = Draw(Init(new SkyCube(_game, "faces")));
             Assert.Equal(back, pixels[16 * 64 + 32]);
             Assert.Equal(back, pixels[48 * 64 + 32]);
-            pixels = Draw(Init(new SkyHalfCube(_game, "faces")));
+            var halfCube = Init(new SkyHalfCube(_game, "faces"));
+            DepthStencilState after = null;
+            pixels = _game.Render(() =>
+            {
+                device.DepthStencilState = DepthStencilState.None;
+                halfCube.Draw(_frame);
+                after = device.DepthStencilState;
+            });
             Assert.Equal(back, pixels[16 * 64 + 32]);
             Assert.Equal(Color.Black, pixels[48 * 64 + 32]);
+            Assert.Same(DepthStencilState.None, after);
         }
 
         [Fact]

@@ -51,7 +51,7 @@ namespace SpaceInvader7.Tests
 
             Assert.Equal(new[] { 0, 130, 130, 130, 130, 132, 132, 132, 132, 0, 0, 0, 0, 0, 0, 0 }, plain);
             Assert.Equal(Enumerable.Repeat(130, 8).Concat(Enumerable.Repeat(132, 8)), doubled);
-            Assert.Equal(8, font.MeasureText("AB").X);
+            Assert.Equal(new Vector2(5 * font.CellSize, font.CellSize), font.MeasureText("HELLO"));
         }
 
         [Fact]

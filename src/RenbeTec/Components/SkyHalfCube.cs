@@ -219,7 +219,7 @@ namespace RenbeTec.Components
             GraphicsDevice.Textures[0] = _texture_faces[5];
             GraphicsDevice.DrawIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList, 0, 0, numVerts, 30, 2);
 
-            GraphicsDevice.DepthStencilState = DepthStencilState.Default;
+            GraphicsDevice.DepthStencilState = cacheDss;
             GraphicsDevice.SamplerStates[0] = cacheSs;
 
             base.Draw(gameTime);

@@ -95,7 +95,7 @@ namespace RenbeTec.Text
 
         public Vector2 MeasureText(string text)
         {
-            return new Vector2(text.Length * CellSize, text.Length * CellSize);
+            return new Vector2(text.Length * CellSize, CellSize);
         }
     }
 }
