@@ -16,7 +16,6 @@ namespace RenbeTec.Controls
         private readonly Texture2D _texture;
         private readonly Color _color;
         private readonly Vector2 _thumbSize;
-        private readonly int _length;
 
         public float Value { get; set; }
         public float Offset { get; set; }
@@ -26,7 +25,6 @@ namespace RenbeTec.Controls
             _texture = texture;
             _color = color;
             _thumbSize = thumbSize;
-            _length = length;
         }
 
         public override void HandleInput(InputState input)
