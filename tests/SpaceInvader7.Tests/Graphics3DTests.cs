@@ -230,6 +230,21 @@ namespace SpaceInvader7.Tests
         }
 
         [Fact]
+        public void FlagTurnedFromItsLightStillShadesTheGround()
+        {
+            var device = Start();
+            var white = MakeTexture(1, i => Color.White);
+            _assets.Items["flag"] = MakeModel(Flag(), new DualTextureEffect(device) { Texture = white, Texture2 = white });
+            var ground = Ground();
+            var flag = Init(new AnimatedFlag(_game, "flag") { World = Matrix.CreateRotationY(MathHelper.Pi), Magnitude = 0.5f });
+            var shadows = Init(new VolumeShadowRenderComponent(_game, Color.Red, false));
+            shadows.VolumeShadowComponents.Add(flag);
+
+            flag.Update(new GameTime(TimeSpan.FromSeconds(1), TimeSpan.Zero));
+            Assert.True(Draw(ground, flag, shadows).Count(c => c == Color.Red) > 50);
+        }
+
+        [Fact]
         public void GpuFlagDrawsTheSameWaveAsTheCpuFlag()
         {
             var device = Start();

@@ -3,9 +3,13 @@
  * outward normal points against the light direction are lit. An edge is on the silhouette when
  * it joins a lit face to an unlit one, or when a lit face has no neighbour across it. Faces meet
  * where their vertices share a position (tag data gives every face its own three vertices).
+ * When no face is lit, the part (such as a flag, a single sheet) is seen from its back: the faces
+ * turned away are taken as lit, and their edges and caps are given in reversed order, so the
+ * volume's outside stays outward. A closed mesh always has a lit face.
  * Positions and normals are read from the mesh on every call, so a mesh whose vertices move
  * (such as a waving flag) gets the silhouette of its current shape.
  */
+using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using RenbeTec.Collisions;
@@ -64,13 +68,14 @@ namespace RenbeTec.Rendering.VolumeShadows
             var silhouette = new Silhouette();
             var vertices = _meshPart.CollisionMesh.Vertices;
             var faces = _meshPart.Faces;
-            var lit = new bool[faces.Count];
+            var facing = new float[faces.Count];
             for (int i = 0; i < faces.Count; i++)
             {
                 Face face = faces[i];
-                Vector3 normal = Vector3.Cross(face.B - face.A, face.C - face.B);
-                lit[i] = Vector3.Dot(normal, lightDirection) < 0;
+                facing[i] = Vector3.Dot(Vector3.Cross(face.B - face.A, face.C - face.B), lightDirection);
             }
+            bool back = !Array.Exists(facing, f => f < 0);
+            var lit = Array.ConvertAll(facing, f => back ? f > 0 : f < 0);
             for (int i = 0; i < faces.Count; i++)
             {
                 if (!lit[i])
@@ -83,16 +88,16 @@ namespace RenbeTec.Rendering.VolumeShadows
                     int neighbour = _neighbours[i][k];
                     if (neighbour < 0 || !lit[neighbour])
                     {
-                        // Kept in the lit face's own order, which tells the volume its outside
-                        silhouette.Edges.Add(vertices[indices[k]]);
-                        silhouette.Edges.Add(vertices[indices[(k + 1) % 3]]);
+                        // Kept in the lit face's own order (reversed from the back), which tells the volume its outside
+                        silhouette.Edges.Add(vertices[indices[back ? (k + 1) % 3 : k]]);
+                        silhouette.Edges.Add(vertices[indices[back ? k : (k + 1) % 3]]);
                     }
                 }
                 if (createCaps)
                 {
                     silhouette.LitFaces.Add(faces[i].A);
-                    silhouette.LitFaces.Add(faces[i].B);
-                    silhouette.LitFaces.Add(faces[i].C);
+                    silhouette.LitFaces.Add(back ? faces[i].C : faces[i].B);
+                    silhouette.LitFaces.Add(back ? faces[i].B : faces[i].C);
                 }
             }
             return silhouette;
