@@ -88,7 +88,8 @@ namespace RenbeTec.Rendering.VolumeShadows
                     int neighbour = _neighbours[i][k];
                     if (neighbour < 0 || !lit[neighbour])
                     {
-                        // Kept in the lit face's own order (reversed from the back), which tells the volume its outside
+                        // Kept in the lit face's own order (reversed from the back), which tells
+                        // the volume its outside
                         silhouette.Edges.Add(vertices[indices[back ? (k + 1) % 3 : k]]);
                         silhouette.Edges.Add(vertices[indices[back ? k : (k + 1) % 3]]);
                     }
