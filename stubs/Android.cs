@@ -1,7 +1,8 @@
 /*
  * Stand-in for the Android platform (Xamarin.Android and Java.IO) that the phone build runs on.
  * Only the members that Sharing.cs and Purchasing.cs call. There is no share sheet or browser here:
- * StartActivity reports the intent it was given on standard output instead.
+ * StartActivity reports the intent it was given on standard output instead. FileProvider gives a file
+ * a content URI under the authority, named by its folder and file name.
  */
 using System;
 using System.Collections.Generic;
@@ -70,6 +71,8 @@ namespace Android.Content
 
     public class Context
     {
+        public string PackageName => AppDomain.CurrentDomain.FriendlyName;
+
         public Java.IO.File GetExternalFilesDir(string type)
         {
             string path = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData, System.Environment.SpecialFolderOption.Create), AppDomain.CurrentDomain.FriendlyName, type);
@@ -154,6 +157,18 @@ namespace Android.Content
                 text.Append(", " + extra.Key + "=" + extra.Value);
             }
             return text.Append(" }").ToString();
+        }
+    }
+}
+
+namespace AndroidX.Core.Content
+{
+    public static class FileProvider
+    {
+        public static Android.Net.Uri GetUriForFile(Android.Content.Context context, string authority, Java.IO.File file)
+        {
+            string folder = System.IO.Path.GetFileName(System.IO.Path.GetDirectoryName(file.AbsolutePath));
+            return Android.Net.Uri.Parse("content://" + authority + "/" + folder + "/" + System.IO.Path.GetFileName(file.AbsolutePath));
         }
     }
 }

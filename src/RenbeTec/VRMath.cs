@@ -11,7 +11,7 @@ namespace RenbeTec
     {
         public static float AngleBetweenNormals(Vector3 normalA, Vector3 normalB)
         {            
-            return MathHelper.ToDegrees((float)Math.Acos(Vector3.Dot(normalA, normalB)));
+            return MathHelper.ToDegrees((float)Math.Acos(MathHelper.Clamp(Vector3.Dot(normalA, normalB), -1, 1)));
         }
     }
 }

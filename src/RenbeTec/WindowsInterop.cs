@@ -65,7 +65,7 @@ namespace RenbeTec
             try
             {
                 DEVMODE devMode = new DEVMODE();
-                WindowsInterop.EnumDisplaySettings(null, 0, ref devMode);
+                WindowsInterop.EnumDisplaySettings(null, ENUM_CURRENT_SETTINGS, ref devMode);
                 targetFps = devMode.dmDisplayFrequency > 20 ? devMode.dmDisplayFrequency : 60;
             }
             catch (Exception)
@@ -82,7 +82,7 @@ namespace RenbeTec
             try
             {
                 DEVMODE devMode = new DEVMODE();
-                WindowsInterop.EnumDisplaySettings(null, 0, ref devMode);
+                WindowsInterop.EnumDisplaySettings(null, ENUM_CURRENT_SETTINGS, ref devMode);
                 return Math.Max(devMode.dmDisplayFrequency, minFps);
             }
             catch (Exception)

@@ -426,7 +426,8 @@ namespace SpaceInvader7.Tests
             Press(Keys.Enter);
             string shared = _console.ToString();
             Assert.Contains("action=android.intent.action.SEND", shared);
-            string path = shared.Substring(shared.IndexOf("file://") + 7).Split(' ')[0];
+            Assert.Contains(".fileprovider/Pictures/screenshot.png", shared);
+            string path = Path.Combine(Android.App.Application.Context.GetExternalFilesDir(Android.OS.Environment.DirectoryPictures).AbsolutePath, "screenshot.png");
             using (FileStream png = File.OpenRead(path))
             {
                 Assert.Equal(GameRegions.DoubleGameBounds.Width, Texture2D.FromStream(_game.GraphicsDevice, png).Width);

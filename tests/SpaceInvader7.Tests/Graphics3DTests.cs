@@ -190,14 +190,16 @@ namespace SpaceInvader7.Tests
         }
 
         [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void VolumeShadowComponentShadesTheGroundBehindAStaticOccluder(bool zFail)
+        [InlineData(false, 0)]
+        [InlineData(true, 0)]
+        [InlineData(false, 500)]
+        public void VolumeShadowComponentShadesTheGroundBehindAStaticOccluder(bool zFail, float modelX)
         {
             Start();
-            _assets.Items["cube"] = MakeModel(Cube(new Vector3(0, 3, 0), 1));
+            // Modelled away from the origin and moved back by its world matrix
+            _assets.Items["cube"] = MakeModel(Cube(new Vector3(modelX, 3, 0), 1));
             var ground = Ground();
-            var occluder = Init(new Object3DWithStaticShadow(_game, zFail, "cube", "cube"));
+            var occluder = Init(new Object3DWithStaticShadow(_game, zFail, "cube", "cube") { World = Matrix.CreateTranslation(-modelX, 0, 0) });
             var shadows = Init(new VolumeShadowRenderComponent(_game, Color.Red, zFail));
             shadows.VolumeShadowComponents.Add(occluder);
 
@@ -368,6 +370,7 @@ namespace SpaceInvader7.Tests
             Assert.True(At(pixels, new Vector3(0, 0, 0)).R < 200);
             Assert.Equal(Color.White, At(pixels, new Vector3(0, 0, 2)));
             Assert.Equal(Color.White, At(pixels, new Vector3(5, 0, 0)));
+            Draw(Init(new SkidmarkGroupComponent(_game, 0.1f)));
         }
 
         [Theory]
@@ -401,6 +404,10 @@ namespace SpaceInvader7.Tests
             int[] points = { 8 * 64 + 16, 8 * 64 + 48, 56 * 64 + 16, 56 * 64 + 48 };
             for (int i = 0; i < 4; i++)
                 Assert.Equal(colors[corners[i]], pixels[points[i]]);
+            // Back to the back buffer, of the same size here
+            Point size = stereo.GetCurrentRenderSize();
+            stereo.RenderToTexture = null;
+            Assert.Equal(size, stereo.GetCurrentRenderSize());
         }
 
         [Fact]

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Text.RegularExpressions;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using RenbeTec;
@@ -83,7 +82,7 @@ namespace SpaceInvader7.Tests
             Assert.Equal(Sprite.GenerateColorData(shot), saved);
             Assert.Equal("Pictures", Path.GetFileName(Path.GetDirectoryName(path)));
             Assert.Matches("^StartActivity: { action=.*CHOOSER, .*TITLE=Challenge, .*{ action=.*SEND, type=image/\\*, flags=GrantReadUriPermission, "
-                + ".*TEXT=Beat this, .*TITLE=High score, .*SUBJECT=High score, .*STREAM=file://" + Regex.Escape(path) + " }", output.ToString());
+                + ".*TEXT=Beat this, .*TITLE=High score, .*SUBJECT=High score, .*STREAM=content://.*\\.fileprovider/Pictures/LibraryPlatformTests\\.png }", output.ToString());
         }
     }
 }

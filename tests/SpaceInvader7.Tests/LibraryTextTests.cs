@@ -126,17 +126,24 @@ namespace SpaceInvader7.Tests
         {
             using var game = new LibraryGame();
             var batch = new SpriteBatch(game.GraphicsDevice);
-            var text = new SimpleText(batch, game.MakeFont());
+            var text = new SimpleText(batch, game.MakeFont()) { Color = Color.Red };
             var results = new List<(bool, Color)>();
-            batch.Begin();
             foreach ((int x, bool click) in new[] { (15, true), (15, false), (10, true), (26, true) })
             {
-                results.Add((text.DrawClickText(10, 10, "**", x, 15, click), text.Color));
+                bool clicked = false;
+                Color[] pixels = game.Render(32, 32, () =>
+                {
+                    batch.Begin();
+                    clicked = text.DrawClickText(10, 10, "**", x, 15, click);
+                    batch.End();
+                });
+                results.Add((clicked, pixels[12 * 32 + 12]));
             }
-            batch.End();
 
+            // Yellow under the pointer, else the caller's colour, which the text keeps
             var yellow = new Color(255, 255, 0);
-            Assert.Equal(new[] { (true, yellow), (false, yellow), (false, Color.White), (false, Color.White) }, results);
+            Assert.Equal(new[] { (true, yellow), (false, yellow), (false, Color.Red), (false, Color.Red) }, results);
+            Assert.Equal(Color.Red, text.Color);
         }
     }
 }

@@ -40,6 +40,14 @@ namespace SpaceInvader7.Tests
             Drive(car, 5);
             Assert.True(car.VelocityWorld.Length() < 1);
             Assert.Equal(1, car.CurrentGear);
+
+            // Reverse stays engaged however fast the engine turns
+            car.Brake = 0;
+            car.Throttle = 1;
+            car.CurrentGear = 0;
+            Drive(car, 10);
+            Assert.True(car.RpmEngine > car.RpmChangeUp && car.VelocityLocal.X < 0);
+            Assert.Equal(0, car.CurrentGear);
         }
 
         [Fact]

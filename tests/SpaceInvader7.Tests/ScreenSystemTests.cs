@@ -80,6 +80,15 @@ namespace SpaceInvader7.Tests
             }
         }
 
+        class Ordered : DrawableGameComponent
+        {
+            private readonly List<string> _log;
+            public Ordered(List<string> log, int order) : base(null) { _log = log; UpdateOrder = DrawOrder = order; }
+            public override void Initialize() { }
+            public override void Update(GameTime gameTime) { _log.Add("update " + UpdateOrder); }
+            public override void Draw(GameTime gameTime) { _log.Add("draw " + DrawOrder); }
+        }
+
         class Menu : MenuScreen
         {
             public readonly List<string> Selected = new List<string>();
@@ -171,6 +180,18 @@ namespace SpaceInvader7.Tests
             Frame(0.1);
             Assert.Null(_manager.GetScreen<Probe>());
             Assert.Equal("unload", screen.Log[^1]);
+        }
+
+        [Fact]
+        public void ScreenComponentsUpdateAndDrawLowestOrderFirst()
+        {
+            var log = new List<string>();
+            var screen = new Probe();
+            screen.Components.Add(new Ordered(log, 2));
+            screen.Components.Add(new Ordered(log, 1));
+            _manager.AddScreen(screen);
+            Frame();
+            Assert.Equal(new[] { "update 1", "update 2", "draw 1", "draw 2" }, log);
         }
 
         [Fact]

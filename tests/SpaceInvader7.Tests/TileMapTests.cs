@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -203,6 +204,16 @@ namespace SpaceInvader7.Tests
             var good = new MovingTileParameters("PLATFORM,3,-1,2.5,S,0.25,1,0.5");
             Assert.True(good.Valid);
             Assert.Equal("PLATFORM,3,-1,2.5,2,0.25,1,0.5", good.ToString());
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(good.ToString(), new MovingTileParameters(good.CodeValue).ToString());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             var bad = new MovingTileParameters("PLATFORM,3,-1");
             Assert.False(bad.Valid);

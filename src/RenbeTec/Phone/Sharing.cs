@@ -8,6 +8,7 @@ using System.IO;
 using Android.App;
 using Android.Content;
 using Android.OS;
+using AndroidX.Core.Content;
 using Java.IO;
 using Microsoft.Xna.Framework;
 using Environment = Android.OS.Environment;
@@ -51,7 +52,7 @@ namespace RenbeTec.Phone
                 imageShareIntent.PutExtra(Intent.ExtraText, extraText);
                 imageShareIntent.PutExtra(Intent.ExtraTitle, extraTitle);
                 imageShareIntent.PutExtra(Intent.ExtraSubject, extraTitle);
-                Uri uri = Uri.FromFile(new Java.IO.File(path));
+                Uri uri = FileProvider.GetUriForFile(Application.Context, Application.Context.PackageName + ".fileprovider", new Java.IO.File(path));
                 imageShareIntent.PutExtra(Intent.ExtraStream, uri);
                 imageShareIntent.SetType("image/*");
 

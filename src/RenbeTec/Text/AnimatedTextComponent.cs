@@ -57,7 +57,7 @@ namespace RenbeTec.Text
             }
             set
             {
-                _currentFrame = value % Text.Length;
+                _currentFrame = value % (Text.Length + 1);
             }
         }
         public string Text
@@ -186,6 +186,7 @@ namespace RenbeTec.Text
                 _rotation = this._rotation,
                 _scale = this._scale,
                 _spriteEffects = this._spriteEffects,
+                _layerDepth = this._layerDepth,
                 _text = this._text,
                 _timer = this._timer.Serialize(),
                 Color = this.Color,
@@ -208,6 +209,7 @@ namespace RenbeTec.Text
                 this._rotation = serialized._rotation;
                 this._scale = serialized._scale;
                 this._spriteEffects = serialized._spriteEffects;
+                this._layerDepth = serialized._layerDepth;
                 this._text = serialized._text;
                 this.Color = serialized.Color;
                 this.Location = serialized.Location;

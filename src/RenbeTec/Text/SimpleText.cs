@@ -33,7 +33,7 @@ namespace RenbeTec.Text
 
         public bool DrawClickText(int x, int y, string text, int mouseX, int mouseY, bool mouseClick)
         {
-            _color = Color.White;
+            Color color = _color;
             bool click = false;
             Vector2 vec = _font.MeasureString(text);
             if (mouseX > x && mouseY > y && mouseX < x + vec.X * _size && mouseY < y + vec.Y * _size)
@@ -46,6 +46,7 @@ namespace RenbeTec.Text
                 }
             }
             DrawText(x, y, text);
+            _color = color;
             return click;
         }
     }

@@ -44,7 +44,7 @@ namespace Microsoft.Xna.Framework
             {
                 // Add the component where it belongs per UpdateOrder
                 index = 0;
-                while ((index < this._updateableComponents.Count) && (this._updateableComponents[index].UpdateOrder >= updateable.UpdateOrder))
+                while ((index < this._updateableComponents.Count) && (this._updateableComponents[index].UpdateOrder <= updateable.UpdateOrder))
                     index++;
 
                 this._updateableComponents.Insert(index, updateable);
@@ -64,7 +64,7 @@ namespace Microsoft.Xna.Framework
             {
                 // Add the component where it belongs per DrawOrder
                 index = 0;
-                while ((index < this._drawableComponents.Count) && (this._drawableComponents[index].DrawOrder >= drawable.DrawOrder))
+                while ((index < this._drawableComponents.Count) && (this._drawableComponents[index].DrawOrder <= drawable.DrawOrder))
                     index++;
 
                 this._drawableComponents.Insert(index, drawable);

@@ -74,7 +74,8 @@ namespace RenbeTec.Components.Cameras
 				if (_renderToTexture != value)
 				{
 					_renderToTexture = value;
-					SetDimensions(value.Width,value.Height);
+					PresentationParameters pp = GraphicsDevice.PresentationParameters;
+					SetDimensions(value != null ? value.Width : pp.BackBufferWidth, value != null ? value.Height : pp.BackBufferHeight);
 				}
 			}
 		}

@@ -136,7 +136,7 @@ namespace RenbeTec.Components.VolumeShadows
             ShadowEffect.DiffuseColor = Vector3.Zero;
             ShadowEffect.Alpha = 0.1f;
 
-            _visibilityFrustum.Matrix = camera.View * VisibilityProjection;
+            _visibilityFrustum.Matrix = World * camera.View * VisibilityProjection;
             int rendered = 0;
 
             GraphicsDevice.SetVertexBuffer(_vertexBuffer);

@@ -166,7 +166,7 @@ namespace RenbeTec.GridSystems.Sprites
 				double old = _timelinePosition;
 				_timelinePosition = 0;
 				_moveDirection *= -1;
-				_loopTimer = Parameters.LoopDelay + ((float)old / Parameters.SecondsToMove);
+				_loopTimer = Parameters.LoopDelay + ((float)old * Parameters.SecondsToMove);
 			}
 
 			UpdateVelocity(dt);

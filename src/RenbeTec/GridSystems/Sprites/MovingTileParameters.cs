@@ -6,6 +6,7 @@
  */
 namespace RenbeTec.GridSystems.Sprites {
     using System;
+    using System.Globalization;
 
     public struct MovingTileParameters
     {
@@ -39,7 +40,7 @@ namespace RenbeTec.GridSystems.Sprites {
                 TileType = param[0];
                 MoveX = int.Parse(param[1]);
                 MoveY = int.Parse(param[2]);
-                SecondsToMove = float.Parse(param[3]);
+                SecondsToMove = float.Parse(param[3], CultureInfo.InvariantCulture);
                 // The letters map case-sensitively to exponents 1, 2 and 3; any other text is
                 // parsed as a number.
                 if (param[4]=="L")
@@ -56,11 +57,11 @@ namespace RenbeTec.GridSystems.Sprites {
                 }
                 else
                 {
-                    PowerCurve = double.Parse(param[4]);
+                    PowerCurve = double.Parse(param[4], CultureInfo.InvariantCulture);
                 }
-                TimelineStart = double.Parse(param[5]);
-                LoopDelay = float.Parse(param[6]);
-                StartDelay = float.Parse(param[7]);
+                TimelineStart = double.Parse(param[5], CultureInfo.InvariantCulture);
+                LoopDelay = float.Parse(param[6], CultureInfo.InvariantCulture);
+                StartDelay = float.Parse(param[7], CultureInfo.InvariantCulture);
                 Valid = true;
             }
         }
@@ -72,7 +73,7 @@ namespace RenbeTec.GridSystems.Sprites {
         public override string ToString()
         {
             // Build a string with detailed info about all parameters
-            return String.Format("{0},{1},{2},{3},{4},{5},{6},{7}", TileType, MoveX, MoveY,
+            return String.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4},{5},{6},{7}", TileType, MoveX, MoveY,
                 SecondsToMove, PowerCurve, TimelineStart, LoopDelay, StartDelay);
         }
     }

@@ -150,7 +150,7 @@ namespace RenbeTec.Physics.Vehicles
 					CurrentGear--;
 				}
 
-				if (RpmEngine > RpmChangeUp)
+				if (RpmEngine > RpmChangeUp && CurrentGear > 0)
 				{
 					CurrentGear++;
 				}
@@ -162,6 +162,7 @@ namespace RenbeTec.Physics.Vehicles
 		public void Reset()
 		{
 			Position = VelocityWorld = VelocityLocal = AccelerationWorld = AccelerationLocal = Vector2.Zero;
+			Angle = AngularVelocity = 0;
 		}
 
 		public const float CoeffDrag = 0.42f;

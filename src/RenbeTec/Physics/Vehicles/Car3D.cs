@@ -154,7 +154,7 @@ namespace RenbeTec.Physics.Vehicles
 			}
 
 			// Wheel rotation graphic :)
-			var wheelRotationDelta = -Car2D.RpsWheel * dt;
+			var wheelRotationDelta = -Car2D.RpsWheel * MathHelper.TwoPi * dt;
 
 			// Move the wheels up (or down) based on the terrain below
 			_UpdateWheels(wheelRotationDelta);

@@ -102,6 +102,9 @@ namespace RenbeTec.Physics.Vehicles
                 _skidmarks[i] = new Skidmark() {IntervalSeconds = _intervalSeconds, Width = _skidmarkWidth};
             }
 
+            if (_vertexBuffer != null)
+                _vertexBuffer.Dispose();
+
             if (NumberOfSkidmarks > 0)
             {
                 // There is one fixed slot per skidmark. With a BufferSize of 300 and 4 skidmarks,
@@ -141,6 +144,8 @@ namespace RenbeTec.Physics.Vehicles
 
         public override void Draw(GameTime gameTime)
         {
+            if (NumberOfSkidmarks == 0)
+                return;
 
             // Store old settings
             RasterizerState oldRs = GraphicsDevice.RasterizerState;
