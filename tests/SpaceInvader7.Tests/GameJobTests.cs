@@ -52,6 +52,7 @@ namespace SpaceInvader7.Tests
         private ScreenManager Manager => _game.Services.GetService<ScreenManager>();
         private GameplayScreen Gameplay => Manager.GetScreen<GameplayScreen>();
         private GameState State => (GameState)typeof(GameplayScreen).GetField("_gameState", Private).GetValue(Gameplay);
+        private float ShotDelay => (float)typeof(EnemyManager).GetField("_shotDelay", Private).GetValue(typeof(GameplayScreen).GetField("Enemy", Private).GetValue(Gameplay));
         private GameScreen Top => ((List<GameScreen>)typeof(ScreenManager).GetField("_screens", Private).GetValue(Manager)).Last();
 
         public GameJobTests()
@@ -246,10 +247,15 @@ namespace SpaceInvader7.Tests
             Assert.True(StepUntil(() => State == GameState.PlayerSwapping, 200));
             Assert.Equal(0, Gameplay.CurrentPlayer.Score);
             Assert.True(StepUntil(() => State == GameState.Playing, 400));
+            // The invaders fire their fastest at player 2's 3000 points, and slow down again for player 1
+            Gameplay.CurrentPlayer.BumpScore(3000);
+            Assert.True(StepUntil(() => ShotDelay == 0.028f, 40));
             Gameplay.SpriteCollision(Gameplay.CurrentPlayer.Sprite, new Sprite { SpriteType = (int)SpriteType.BulletCross, Alive = true });
             Assert.True(StepUntil(() => State == GameState.PlayerSwapping, 200));
             Assert.Equal(70, Gameplay.CurrentPlayer.Score);
             Assert.Equal(2, Gameplay.CurrentPlayer.LivesRemaining);
+            Assert.True(StepUntil(() => State == GameState.Playing, 400));
+            Assert.Equal(0.08f, ShotDelay);
         }
 
         [Fact]

@@ -233,7 +233,7 @@ namespace SpaceInvader7.Components
                         {
                             spriteRef.Position.X = sprite.Position.X - 3;
                         }
-                        else if (spriteRef.SpriteType == 1)
+                        else if (spriteRef.SpriteType == 50)
                         {
                             spriteRef.Position.X = sprite.Position.X - _font.CellSize;
                         }

@@ -162,7 +162,7 @@ namespace SpaceInvader7.Components
             AimingPoint = currentPlayer.Sprite.Bounds.Center.X;
 
 
-            if (_shotDelay == MIN_SHOT_DELAY) return;
+            if (_shotDelay == MIN_SHOT_DELAY && currentPlayer.Score >= 3000) return;
 
 
             if (currentPlayer.Score < 200)

@@ -173,7 +173,7 @@ namespace SpaceInvader7.Components
             if (_robot != null)
             {
                 Value = 0;
-                IsFireButtonPressed = IsStartButton1Pressed = IsStartButton2Pressed = false;
+                IsFireButtonPressed = IsStartButton1Pressed = IsStartButton2Pressed = IsLogoPressed = false;
 
                 _robot.Update(gameTime);
                 if (_robot.IsFinished)

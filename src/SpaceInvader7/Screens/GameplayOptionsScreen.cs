@@ -66,6 +66,12 @@ namespace SpaceInvader7.Screens
 			base.OnInitialized();
 		}
 
+		public override void UnloadContent()
+		{
+			_sb.Dispose();
+			base.UnloadContent();
+		}
+
 		private void SpookedEntry_Selected(object sender, PlayerIndexEventArgs e)
 		{
 			var menuEntry = sender as MenuEntry;

@@ -159,6 +159,12 @@ namespace SpaceInvader7.Screens
         public override void UnloadContent()
         {
             GameOptions.Instance.Saved -= new EventHandler(GameOptions_Saved);
+            _content.Unload();
+            _spriteBatch.Dispose();
+            _renderTarget.Dispose();
+            _renderTarget2.Dispose();
+            _renderTargetPoints.Dispose();
+            RenderTargetScreenshot.Dispose();
             base.UnloadContent();
         }
 

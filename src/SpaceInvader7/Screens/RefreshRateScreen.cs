@@ -58,6 +58,7 @@ namespace SpaceInvader7.Screens
                 dialog.Accepted += (s1, e1) =>
                 {
                     GameOptions.Instance.TargetRefreshRate = GameOptions.Instance.TargetRefreshRateDefault;
+                    GameOptions.Save ();
                     var game = ScreenManager.Game;
                     StateManagementGame.SetRefreshRateToTarget (game, GameOptions.Instance.TargetRefreshRate);
                     UpdateLabels ();

@@ -19,6 +19,7 @@ namespace SpaceInvader7.Screens
 
         protected Control RootControl;
         Texture2D _rootTexture;
+        Texture2D _scrollTexture;
 
         ImageControl _sliderBg;
         ScrollbarControl _scrollBar;
@@ -79,15 +80,15 @@ namespace SpaceInvader7.Screens
             _rootTexture = LibraryContentManager.GetInstance (ScreenManager.Game.Services)
                 .Load<Texture2D> ("RenbeTecTextures/blank");
 
-            var texture = new Texture2D (ScreenManager.GraphicsDevice, 1, 1);
-            texture.SetData (new Color[] { Color.White });
+            _scrollTexture = new Texture2D (ScreenManager.GraphicsDevice, 1, 1);
+            _scrollTexture.SetData (new Color[] { Color.White });
 
             _sliderBg = new ImageControl (ScreenManager.Game.Content.Load<Texture2D> ("Textures/SliderBg"),
                    Vector2.Zero);
 
 
 
-            _scrollBar = new ScrollbarControl (ScrollbarType.Vertical, texture, Color.White,
+            _scrollBar = new ScrollbarControl (ScrollbarType.Vertical, _scrollTexture, Color.White,
                                            new Vector2 (40, 10), 300);
 
             _textControl = new TextControl (Value.ToString (), ScreenManager.Font,
@@ -108,6 +109,7 @@ namespace SpaceInvader7.Screens
         {
             ScreenManager.Game.Window.OrientationChanged -= _orientationHandler;
             ScreenManager.Game.Window.ClientSizeChanged -= _orientationHandler;
+            _scrollTexture.Dispose ();
             base.UnloadContent ();
         }
 
