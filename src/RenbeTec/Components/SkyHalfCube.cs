@@ -1,3 +1,4 @@
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -6,7 +7,7 @@ using RenbeTec.Components.Cameras;
 namespace RenbeTec.Components
 {
 
-    public class SkyHalfCube : Microsoft.Xna.Framework.DrawableGameComponent
+    public class SkyHalfCube : DrawableGameComponent
     {
         #region Properties
 
@@ -19,10 +20,10 @@ namespace RenbeTec.Components
 
         #region Variables & Constructors
 
-        public Microsoft.Xna.Framework.Matrix World = Microsoft.Xna.Framework.Matrix.Identity;
+        public Matrix World = Matrix.Identity;
 
-        public SkyHalfCube(Microsoft.Xna.Framework.Game game, string texturePath) : this(game, texturePath, 2, false) { }
-        public SkyHalfCube(Microsoft.Xna.Framework.Game game, string texturePath, float cubeWidth, bool depthBufferWriteEnable) : base(game)
+        public SkyHalfCube(Game game, string texturePath) : this(game, texturePath, 2, false) { }
+        public SkyHalfCube(Game game, string texturePath, float cubeWidth, bool depthBufferWriteEnable) : base(game)
         {
             _texturePath = texturePath;
             _cubeWidth = cubeWidth;
@@ -56,8 +57,8 @@ namespace RenbeTec.Components
         protected override void LoadContent()
         {
             _effect = new BasicEffect(GraphicsDevice);
-            _effect.DiffuseColor = Microsoft.Xna.Framework.Vector3.One;
-            _effect.SpecularColor = Microsoft.Xna.Framework.Vector3.Zero;
+            _effect.DiffuseColor = Vector3.One;
+            _effect.SpecularColor = Vector3.Zero;
             _effect.LightingEnabled = false;
             _effect.TextureEnabled = true;
 
@@ -80,52 +81,52 @@ namespace RenbeTec.Components
 
             //Dist from center of cube
             float distance = _cubeWidth / 2f;
-            Microsoft.Xna.Framework.Vector3[] verts = new Microsoft.Xna.Framework.Vector3[]
+            Vector3[] verts = new Vector3[]
                         {
-                            new Microsoft.Xna.Framework.Vector3(-distance, distance, -distance), //TLNear
-                            new Microsoft.Xna.Framework.Vector3(distance, distance, -distance), //TLFar
-                            new Microsoft.Xna.Framework.Vector3(distance, 0, -distance), //BLFar
-                            new Microsoft.Xna.Framework.Vector3(-distance, 0, -distance), //BLNear
-                            new Microsoft.Xna.Framework.Vector3(distance, distance, distance), //TRFar
-                            new Microsoft.Xna.Framework.Vector3(-distance, distance, distance),  //TRNear
-                            new Microsoft.Xna.Framework.Vector3(-distance, 0, distance),  //BRNear
-                            new Microsoft.Xna.Framework.Vector3(distance, 0, distance)  //BRFar
+                            new Vector3(-distance, distance, -distance), //TLNear
+                            new Vector3(distance, distance, -distance), //TLFar
+                            new Vector3(distance, 0, -distance), //BLFar
+                            new Vector3(-distance, 0, -distance), //BLNear
+                            new Vector3(distance, distance, distance), //TRFar
+                            new Vector3(-distance, distance, distance),  //TRNear
+                            new Vector3(-distance, 0, distance),  //BRNear
+                            new Vector3(distance, 0, distance)  //BRFar
                         };
             //top
-            vb[vbIdx++] = new VertexPositionTexture(verts[0], new Microsoft.Xna.Framework.Vector2(0f, 0f));
-            vb[vbIdx++] = new VertexPositionTexture(verts[1], new Microsoft.Xna.Framework.Vector2(1f, 0f));
-            vb[vbIdx++] = new VertexPositionTexture(verts[2], new Microsoft.Xna.Framework.Vector2(1f, 0.5f));
-            vb[vbIdx++] = new VertexPositionTexture(verts[3], new Microsoft.Xna.Framework.Vector2(0f, 0.5f));
+            vb[vbIdx++] = new VertexPositionTexture(verts[0], new Vector2(0f, 0f));
+            vb[vbIdx++] = new VertexPositionTexture(verts[1], new Vector2(1f, 0f));
+            vb[vbIdx++] = new VertexPositionTexture(verts[2], new Vector2(1f, 0.5f));
+            vb[vbIdx++] = new VertexPositionTexture(verts[3], new Vector2(0f, 0.5f));
 
             //  back
-            vb[vbIdx++] = new VertexPositionTexture(verts[1], new Microsoft.Xna.Framework.Vector2(0f, 0f));
-            vb[vbIdx++] = new VertexPositionTexture(verts[4], new Microsoft.Xna.Framework.Vector2(1f, 0f));
-            vb[vbIdx++] = new VertexPositionTexture(verts[7], new Microsoft.Xna.Framework.Vector2(1f, 0.5f));
-            vb[vbIdx++] = new VertexPositionTexture(verts[2], new Microsoft.Xna.Framework.Vector2(0f, 0.5f));
+            vb[vbIdx++] = new VertexPositionTexture(verts[1], new Vector2(0f, 0f));
+            vb[vbIdx++] = new VertexPositionTexture(verts[4], new Vector2(1f, 0f));
+            vb[vbIdx++] = new VertexPositionTexture(verts[7], new Vector2(1f, 0.5f));
+            vb[vbIdx++] = new VertexPositionTexture(verts[2], new Vector2(0f, 0.5f));
 
             //  right
-            vb[vbIdx++] = new VertexPositionTexture(verts[4], new Microsoft.Xna.Framework.Vector2(0f, 0f));
-            vb[vbIdx++] = new VertexPositionTexture(verts[5], new Microsoft.Xna.Framework.Vector2(1f, 0f));
-            vb[vbIdx++] = new VertexPositionTexture(verts[6], new Microsoft.Xna.Framework.Vector2(1f, 0.5f));
-            vb[vbIdx++] = new VertexPositionTexture(verts[7], new Microsoft.Xna.Framework.Vector2(0f, 0.5f));
+            vb[vbIdx++] = new VertexPositionTexture(verts[4], new Vector2(0f, 0f));
+            vb[vbIdx++] = new VertexPositionTexture(verts[5], new Vector2(1f, 0f));
+            vb[vbIdx++] = new VertexPositionTexture(verts[6], new Vector2(1f, 0.5f));
+            vb[vbIdx++] = new VertexPositionTexture(verts[7], new Vector2(0f, 0.5f));
 
             //  left
-            vb[vbIdx++] = new VertexPositionTexture(verts[5], new Microsoft.Xna.Framework.Vector2(0f, 0f));
-            vb[vbIdx++] = new VertexPositionTexture(verts[0], new Microsoft.Xna.Framework.Vector2(1f, 0f));
-            vb[vbIdx++] = new VertexPositionTexture(verts[3], new Microsoft.Xna.Framework.Vector2(1f, 0.5f));
-            vb[vbIdx++] = new VertexPositionTexture(verts[6], new Microsoft.Xna.Framework.Vector2(0f, 0.5f));
+            vb[vbIdx++] = new VertexPositionTexture(verts[5], new Vector2(0f, 0f));
+            vb[vbIdx++] = new VertexPositionTexture(verts[0], new Vector2(1f, 0f));
+            vb[vbIdx++] = new VertexPositionTexture(verts[3], new Vector2(1f, 0.5f));
+            vb[vbIdx++] = new VertexPositionTexture(verts[6], new Vector2(0f, 0.5f));
 
             //  bottom
-            vb[vbIdx++] = new VertexPositionTexture(verts[7], new Microsoft.Xna.Framework.Vector2(0f, 0f));
-            vb[vbIdx++] = new VertexPositionTexture(verts[6], new Microsoft.Xna.Framework.Vector2(1f, 0f));
-            vb[vbIdx++] = new VertexPositionTexture(verts[3], new Microsoft.Xna.Framework.Vector2(1f, 1f));
-            vb[vbIdx++] = new VertexPositionTexture(verts[2], new Microsoft.Xna.Framework.Vector2(0f, 1f));
+            vb[vbIdx++] = new VertexPositionTexture(verts[7], new Vector2(0f, 0f));
+            vb[vbIdx++] = new VertexPositionTexture(verts[6], new Vector2(1f, 0f));
+            vb[vbIdx++] = new VertexPositionTexture(verts[3], new Vector2(1f, 1f));
+            vb[vbIdx++] = new VertexPositionTexture(verts[2], new Vector2(0f, 1f));
 
             //  front
-            vb[vbIdx++] = new VertexPositionTexture(verts[1], new Microsoft.Xna.Framework.Vector2(0f, 0f));
-            vb[vbIdx++] = new VertexPositionTexture(verts[0], new Microsoft.Xna.Framework.Vector2(1f, 0f));
-            vb[vbIdx++] = new VertexPositionTexture(verts[5], new Microsoft.Xna.Framework.Vector2(1f, 1f));
-            vb[vbIdx++] = new VertexPositionTexture(verts[4], new Microsoft.Xna.Framework.Vector2(0f, 1f));
+            vb[vbIdx++] = new VertexPositionTexture(verts[1], new Vector2(0f, 0f));
+            vb[vbIdx++] = new VertexPositionTexture(verts[0], new Vector2(1f, 0f));
+            vb[vbIdx++] = new VertexPositionTexture(verts[5], new Vector2(1f, 1f));
+            vb[vbIdx++] = new VertexPositionTexture(verts[4], new Vector2(0f, 1f));
 
             //Create indices into the vertex buffer
             vbIdx = 0;
@@ -154,7 +155,7 @@ namespace RenbeTec.Components
 
         private void _ExtractTextureFaceData(TextureCube texture)
         {
-            Microsoft.Xna.Framework.Color[] faceImageData = new Microsoft.Xna.Framework.Color[Texture.Size * Texture.Size];
+            Color[] faceImageData = new Color[Texture.Size * Texture.Size];
             texture.GetData(CubeMapFace.NegativeZ, faceImageData);
             _texture_faces[0] = new Texture2D(GraphicsDevice, Texture.Size, Texture.Size, false, SurfaceFormat.Color);
             _texture_faces[0].SetData(faceImageData);
@@ -184,16 +185,16 @@ namespace RenbeTec.Components
 
         #region Drawing
 
-        public override void Draw(Microsoft.Xna.Framework.GameTime gameTime)
+        public override void Draw(GameTime gameTime)
         {
             ICamera currentCamera = Game.Services.GetService(typeof(ICamera)) as ICamera;
 
-            Microsoft.Xna.Framework.Matrix view = World * currentCamera.View;
-            view.Translation = Microsoft.Xna.Framework.Vector3.Zero;
+            Matrix view = World * currentCamera.View;
+            view.Translation = Vector3.Zero;
 
             _effect.World = view;
             //The vertices are already transformed into view space
-            _effect.View = Microsoft.Xna.Framework.Matrix.Identity;
+            _effect.View = Matrix.Identity;
             _effect.Projection = currentCamera.Projection;
 
             DepthStencilState cacheDss = GraphicsDevice.DepthStencilState;
@@ -205,19 +206,19 @@ namespace RenbeTec.Components
             _effect.Texture = _texture_faces[0];
 
             _effect.CurrentTechnique.Passes[0].Apply();
-            GraphicsDevice.DrawIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList, 0, 0, numVerts, 0, 2);
+            GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, numVerts, 0, 2);
 
             GraphicsDevice.Textures[0] = _texture_faces[1];
-            GraphicsDevice.DrawIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList, 0, 0, numVerts, 6, 2);
+            GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, numVerts, 6, 2);
 
             GraphicsDevice.Textures[0] = _texture_faces[2];
-            GraphicsDevice.DrawIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList, 0, 0, numVerts, 12, 2);
+            GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, numVerts, 12, 2);
 
             GraphicsDevice.Textures[0] = _texture_faces[3];
-            GraphicsDevice.DrawIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList, 0, 0, numVerts, 18, 2);
+            GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, numVerts, 18, 2);
 
             GraphicsDevice.Textures[0] = _texture_faces[5];
-            GraphicsDevice.DrawIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList, 0, 0, numVerts, 30, 2);
+            GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, numVerts, 30, 2);
 
             GraphicsDevice.DepthStencilState = cacheDss;
             GraphicsDevice.SamplerStates[0] = cacheSs;
