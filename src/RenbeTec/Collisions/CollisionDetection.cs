@@ -164,7 +164,7 @@ namespace RenbeTec.Collisions
         {
             if (!face.LineOfAction(ref sphere.Center, out var inverseNormal) && !CheckBackside)
                 return false;
-            bool flag = false;
+            bool collided = false;
 
             // Check to see if A is inside the sphere, if so we have a collision
             if (sphere.Contains(face.A) != ContainmentType.Disjoint)
@@ -174,7 +174,7 @@ namespace RenbeTec.Collisions
                 Vector3 lineOfAction = face.Center - face.A;
                 lineOfAction.Normalize();
                 Infos.Add(new CollisionInfo(face, distance, lineOfAction, face.A, null));
-                flag = true;
+                collided = true;
             }
             // Check to see if B is inside the sphere
             if (sphere.Contains(face.B) != ContainmentType.Disjoint)
@@ -184,7 +184,7 @@ namespace RenbeTec.Collisions
                 Vector3 lineOfAction = face.Center - face.B;
                 lineOfAction.Normalize();
                 Infos.Add(new CollisionInfo(face, distance, lineOfAction, face.B, null));
-                flag = true;
+                collided = true;
             }
             // Check to see if C is inside the sphere
             if (sphere.Contains(face.C) != ContainmentType.Disjoint)
@@ -194,7 +194,7 @@ namespace RenbeTec.Collisions
                 Vector3 lineOfAction = face.Center - face.C;
                 lineOfAction.Normalize();
                 Infos.Add(new CollisionInfo(face, distance, lineOfAction, face.C, null));
-                flag = true;
+                collided = true;
             }
             // Now we see if we intersect one of the triangle edges, starting with edge A->B.
             Vector3 side = face.SideBA;
@@ -209,7 +209,7 @@ namespace RenbeTec.Collisions
                 {
                     face.GetEdgeNormal(ref ray.Position, ref side, ref sphere.Center, out var distance, out var lineOfAction);
                     Infos.Add(new CollisionInfo(face, distance, lineOfAction, face.B, face.A));
-                    flag = true;
+                    collided = true;
                 }
             }
             // Set variables to check edges C->A and B->C.
@@ -224,7 +224,7 @@ namespace RenbeTec.Collisions
                 {
                     face.GetEdgeNormal(ref ray.Position, ref side, ref sphere.Center, out var distance, out var lineOfAction);
                     Infos.Add(new CollisionInfo(face, distance, lineOfAction, face.C, face.A));
-                    flag = true;
+                    collided = true;
                 }
             }
             side = face.SideCB;
@@ -239,10 +239,10 @@ namespace RenbeTec.Collisions
                 {
                     face.GetEdgeNormal(ref ray.Position, ref side, ref sphere.Center, out var distance, out var lineOfAction);
                     Infos.Add(new CollisionInfo(face, distance, lineOfAction, face.C, face.B));
-                    flag = true;
+                    collided = true;
                 }
             }
-            return flag;
+            return collided;
         }
 
         public static float? RayFaceIntersects(ref Ray ray, Face face)
@@ -285,7 +285,7 @@ namespace RenbeTec.Collisions
                     return null;
             }
             // non-culling "backside" collision
-            else if (det <= -1E-45f)
+            else if (det <= -float.Epsilon)
             {
                 // ignore face if backside face collision is disabled
                 if (!CheckBackside)

@@ -107,7 +107,7 @@ namespace RenbeTec.Collisions
 					vertices.AddRange(verts);
                     if (modelMeshPart.IndexBuffer.IndexElementSize != IndexElementSize.SixteenBits)
                     {
-                        throw new Exception(string.Format("Model uses 32-bit indices, which are not supported.", new object[0]));
+                        throw new Exception("Model uses 32-bit indices, which are not supported.");
                     }
                     var indexElements = new short[modelMeshPart.PrimitiveCount * 3];
                     modelMeshPart.IndexBuffer.GetData(modelMeshPart.StartIndex * 2, indexElements, 0, modelMeshPart.PrimitiveCount * 3);

@@ -88,9 +88,9 @@ namespace RenbeTec.Collisions
         }
         public static float AngleToPosition(Face face, Vector3 position)
         {
-            Vector3 vectorToNormal2 = face.B - position;
-            vectorToNormal2.Normalize();
-            return VRMath.AngleBetweenNormals(vectorToNormal2, face.Normal);
+            Vector3 vectorToFace = face.B - position;
+            vectorToFace.Normalize();
+            return VRMath.AngleBetweenNormals(vectorToFace, face.Normal);
         }
 
         public float DistanceToPosition(Vector3 position)
@@ -99,8 +99,8 @@ namespace RenbeTec.Collisions
         }
         public static float DistanceToPosition(Face face, Vector3 position)
         {
-            Vector3 vectorToNormal2 = face.B - position;
-            return Vector3.Dot(vectorToNormal2, face.Normal);
+            Vector3 vectorToFace = face.B - position;
+            return Vector3.Dot(vectorToFace, face.Normal);
         }
 
         public bool LineOfAction(ref Vector3 position, out Vector3 inverseNormal)

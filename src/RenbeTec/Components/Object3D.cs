@@ -76,8 +76,8 @@ namespace RenbeTec.Components
             {
                 foreach (var e in mesh.Effects)
                 {
-                    var bEffect = (IEffectMatrices)e;
-                    bEffect.World *= shadowMatrix;
+                    var matrices = (IEffectMatrices)e;
+                    matrices.World *= shadowMatrix;
                 }
                 mesh.Draw();
             }

@@ -77,10 +77,10 @@ namespace RenbeTec.Components
 				BlendState.AlphaBlend,
 				null, _shadowRenderDss, null, null);
 
-			var vp = GraphicsDevice.Viewport.Bounds;
-			vp.X = vp.Y = 0;
+			var bounds = GraphicsDevice.Viewport.Bounds;
+			bounds.X = bounds.Y = 0;
 
-			_spriteBatch.Draw(_shadowPixel, vp, Color.White);
+			_spriteBatch.Draw(_shadowPixel, bounds, Color.White);
 
 			_spriteBatch.End();
 		}

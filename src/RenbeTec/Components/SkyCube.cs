@@ -97,40 +97,40 @@ namespace RenbeTec.Components
             float halfWidth = _cubeWidth / 2.0f;
             int v = 1;
 
-            var ymin = Type == CubeType.Full ? 1f : .5f;
-            var ymax = Type == CubeType.Full ? -halfWidth : 0f;
+            var bottomV = Type == CubeType.Full ? 1f : .5f;
+            var bottomY = Type == CubeType.Full ? -halfWidth : 0f;
 
             var p = new[]
                 {
                     new Vector3(-halfWidth, halfWidth, -halfWidth),
                     new Vector3(halfWidth, halfWidth, -halfWidth),
-                    new Vector3(halfWidth, ymax, -halfWidth),
-                    new Vector3(-halfWidth, ymax, -halfWidth),
+                    new Vector3(halfWidth, bottomY, -halfWidth),
+                    new Vector3(-halfWidth, bottomY, -halfWidth),
                     new Vector3(halfWidth, halfWidth, halfWidth),
                     new Vector3(-halfWidth, halfWidth, halfWidth),
-                    new Vector3(-halfWidth, ymax, halfWidth),
-                    new Vector3(halfWidth, ymax, halfWidth),
+                    new Vector3(-halfWidth, bottomY, halfWidth),
+                    new Vector3(halfWidth, bottomY, halfWidth),
                 };
 
             verts[i++] = new VertexPositionTexture(p[0], new Vector2(0, 0)); 
             verts[i++] = new VertexPositionTexture(p[1], new Vector2(v, 0)); 
-            verts[i++] = new VertexPositionTexture(p[2], new Vector2(v, ymin)); 
-            verts[i++] = new VertexPositionTexture(p[3], new Vector2(0, ymin));
+            verts[i++] = new VertexPositionTexture(p[2], new Vector2(v, bottomV)); 
+            verts[i++] = new VertexPositionTexture(p[3], new Vector2(0, bottomV));
 
             verts[i++] = new VertexPositionTexture(p[1], new Vector2(0, 0)); 
             verts[i++] = new VertexPositionTexture(p[4], new Vector2(v, 0)); 
-            verts[i++] = new VertexPositionTexture(p[7], new Vector2(v, ymin)); 
-            verts[i++] = new VertexPositionTexture(p[2], new Vector2(0, ymin));
+            verts[i++] = new VertexPositionTexture(p[7], new Vector2(v, bottomV)); 
+            verts[i++] = new VertexPositionTexture(p[2], new Vector2(0, bottomV));
 
             verts[i++] = new VertexPositionTexture(p[4], new Vector2(0, 0)); 
             verts[i++] = new VertexPositionTexture(p[5], new Vector2(v, 0)); 
-            verts[i++] = new VertexPositionTexture(p[6], new Vector2(v, ymin)); 
-            verts[i++] = new VertexPositionTexture(p[7], new Vector2(0, ymin));
+            verts[i++] = new VertexPositionTexture(p[6], new Vector2(v, bottomV)); 
+            verts[i++] = new VertexPositionTexture(p[7], new Vector2(0, bottomV));
 
             verts[i++] = new VertexPositionTexture(p[5], new Vector2(0, 0)); 
             verts[i++] = new VertexPositionTexture(p[0], new Vector2(v, 0)); 
-            verts[i++] = new VertexPositionTexture(p[3], new Vector2(v, ymin)); 
-            verts[i++] = new VertexPositionTexture(p[6], new Vector2(0, ymin));
+            verts[i++] = new VertexPositionTexture(p[3], new Vector2(v, bottomV)); 
+            verts[i++] = new VertexPositionTexture(p[6], new Vector2(0, bottomV));
 
             verts[i++] = new VertexPositionTexture(p[7], new Vector2(0, 0)); 
             verts[i++] = new VertexPositionTexture(p[6], new Vector2(v, 0));

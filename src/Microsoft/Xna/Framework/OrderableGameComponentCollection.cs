@@ -118,9 +118,9 @@ namespace Microsoft.Xna.Framework
 
         private void _drawable_DrawOrderChanged(object sender, EventArgs e)
         {
-            IDrawable updatable = sender as IDrawable;
-            this._PrivateListRemoveDrawable(updatable);
-            this._PrivateListAddDrawable(updatable);
+            IDrawable drawable = sender as IDrawable;
+            this._PrivateListRemoveDrawable(drawable);
+            this._PrivateListAddDrawable(drawable);
         }
 
 

@@ -32,10 +32,10 @@ namespace RenbeTec.Components.Buttons {
             _tex = LibraryContentManager.GetInstance(Game.Services).Load<Texture2D>("RenbeTecTextures/xboxControllerButtonSet");
 
             // 48x48 buttons
-            ButtonA = new XboxButton(_tex, new Rectangle(0, 0, 48, 48), new Rectangle(48, 0, 48, 48));
-            ButtonB = new XboxButton(_tex, new Rectangle(96, 0, 48, 48), new Rectangle(144, 0, 48, 48));
-            ButtonX = new XboxButton(_tex, new Rectangle(0, 48, 48, 48), new Rectangle(48, 48, 48, 48));
-            ButtonY = new XboxButton(_tex, new Rectangle(96, 48, 48, 48), new Rectangle(144, 48, 48, 48));
+            ButtonA = new XboxButton(_tex, new Rectangle(0, 0, WIDTH, HEIGHT), new Rectangle(48, 0, WIDTH, HEIGHT));
+            ButtonB = new XboxButton(_tex, new Rectangle(96, 0, WIDTH, HEIGHT), new Rectangle(144, 0, WIDTH, HEIGHT));
+            ButtonX = new XboxButton(_tex, new Rectangle(0, 48, WIDTH, HEIGHT), new Rectangle(48, 48, WIDTH, HEIGHT));
+            ButtonY = new XboxButton(_tex, new Rectangle(96, 48, WIDTH, HEIGHT), new Rectangle(144, 48, WIDTH, HEIGHT));
         }
 
         protected override void UnloadContent() {

@@ -228,15 +228,15 @@ namespace RenbeTec.Components.Cameras
 			_rightScreenBounds = new Rectangle(width >> 1, yOffset, width >> 1, height);
 
 			// Get render target set
-			Rectangle setNewTargetBounds = new Rectangle(0, 0, (int)(width * _quality), (int)(height * _quality));
+			Rectangle targetBounds = new Rectangle(0, 0, (int)(width * _quality), (int)(height * _quality));
 
 			_DisposeRenderTargets();
 
 			// Make new render targets
-			_leftTargetAnaglyph = new RenderTarget2D(GraphicsDevice, setNewTargetBounds.Width, setNewTargetBounds.Height, false, pp.BackBufferFormat, pp.DepthStencilFormat);
-			_rightTargetAnaglyph = new RenderTarget2D(GraphicsDevice, setNewTargetBounds.Width, setNewTargetBounds.Height, false, pp.BackBufferFormat, pp.DepthStencilFormat);
-			_leftTargetSbs = new RenderTarget2D(GraphicsDevice, setNewTargetBounds.Width >> 1, setNewTargetBounds.Height, false, pp.BackBufferFormat, pp.DepthStencilFormat);
-			_rightTargetSbs = new RenderTarget2D(GraphicsDevice, setNewTargetBounds.Width >> 1, setNewTargetBounds.Height, false, pp.BackBufferFormat, pp.DepthStencilFormat);
+			_leftTargetAnaglyph = new RenderTarget2D(GraphicsDevice, targetBounds.Width, targetBounds.Height, false, pp.BackBufferFormat, pp.DepthStencilFormat);
+			_rightTargetAnaglyph = new RenderTarget2D(GraphicsDevice, targetBounds.Width, targetBounds.Height, false, pp.BackBufferFormat, pp.DepthStencilFormat);
+			_leftTargetSbs = new RenderTarget2D(GraphicsDevice, targetBounds.Width >> 1, targetBounds.Height, false, pp.BackBufferFormat, pp.DepthStencilFormat);
+			_rightTargetSbs = new RenderTarget2D(GraphicsDevice, targetBounds.Width >> 1, targetBounds.Height, false, pp.BackBufferFormat, pp.DepthStencilFormat);
 
 			// Could use render targets for split screen, no reason to use the viewport 2x..., probably limited gain, but gain nonetheless
 		}
@@ -338,7 +338,7 @@ namespace RenbeTec.Components.Cameras
 					_currentRenderMethod = _DrawTopBottomViaViewport;
 					break;
 				default:
-					//StereoView.None
+					//StereoType.None
 					_currentRenderMethod = _DrawNone;
 					break;
 			}
@@ -483,14 +483,14 @@ namespace RenbeTec.Components.Cameras
 			GraphicsDevice.SetRenderTarget(RenderToTexture);
 
 			// Right eye is cyan
-			Color c = new Color(0, 255, 255);
+			Color rightTint = new Color(0, 255, 255);
 			// left, don't clear R...
-			Color c2 = new Color(1.0F, 0.0F, 0.0F, 0.001F);
+			Color leftTint = new Color(1.0F, 0.0F, 0.0F, 0.001F);
 
 			_sb.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, null);
 
-			_sb.Draw(_rightTargetAnaglyph, _fullScreenRect, c);
-			_sb.Draw(_leftTargetAnaglyph, _fullScreenRect, c2);
+			_sb.Draw(_rightTargetAnaglyph, _fullScreenRect, rightTint);
+			_sb.Draw(_leftTargetAnaglyph, _fullScreenRect, leftTint);
 
 			_sb.End();
 		}

@@ -26,8 +26,8 @@ namespace RenbeTec.Components.VolumeShadows
         protected BasicEffect ShadowEffect;
 
         private VertexBuffer _vertexBuffer;
-        private int[] _vbOffset;
-        private BoundingBox[] _boundingBox;
+        private int[] _vbOffsets;
+        private BoundingBox[] _boundingBoxes;
         private string _occluderModelName;
         private BoundingFrustum _visibilityFrustum = new BoundingFrustum(Matrix.Identity);
 
@@ -56,28 +56,28 @@ namespace RenbeTec.Components.VolumeShadows
 
             // The occluder model must have been exported using the Collision pipeline exporter
             // in order for us to be able to access the collision positions and indices.
-            Dictionary<string, List<Vector3>> temp = OccluderModel.Tag as Dictionary<string, List<Vector3>>;
-            if (temp == null)
+            Dictionary<string, List<Vector3>> tagData = OccluderModel.Tag as Dictionary<string, List<Vector3>>;
+            if (tagData == null)
             {
                 throw new ArgumentNullException("The occluder model was likely not imported using the Collision pipeline.");
             }
 
-            CollisionMesh collisionMesh = new CollisionMesh(temp, Vector3.One);
+            CollisionMesh collisionMesh = new CollisionMesh(tagData, Vector3.One);
 
-            _boundingBox = new BoundingBox[collisionMesh.MeshParts.Count];
-            _vbOffset = new int[collisionMesh.MeshParts.Count];
+            _boundingBoxes = new BoundingBox[collisionMesh.MeshParts.Count];
+            _vbOffsets = new int[collisionMesh.MeshParts.Count];
 
             VolumeShadowGenerator volumeShadowGenerator = new VolumeShadowGenerator();
 
             for (int i = 0; i < collisionMesh.MeshParts.Count; i++)
             {
-                _vbOffset[i] = volumeShadowGenerator.GeneratedVertices.Count;
+                _vbOffsets[i] = volumeShadowGenerator.GeneratedVertices.Count;
 
                 SilhouetteGenerator silhouette = new SilhouetteGenerator(collisionMesh.MeshParts[i]);
                 volumeShadowGenerator.GeneratedPoints.Clear();
                 volumeShadowGenerator.Generate(silhouette.GenerateSilhouette(LightDirection, UseZFail), LightDirection * 0.8f, LightDirection * 400f);
 
-                _boundingBox[i] = BoundingBox.CreateFromPoints(volumeShadowGenerator.GeneratedPoints);
+                _boundingBoxes[i] = BoundingBox.CreateFromPoints(volumeShadowGenerator.GeneratedPoints);
             }
 
             _vertexBuffer = new VertexBuffer(GraphicsDevice, volumeShadowGenerator.VertexType, volumeShadowGenerator.GeneratedVertices.Count, BufferUsage.WriteOnly);
@@ -143,13 +143,13 @@ namespace RenbeTec.Components.VolumeShadows
 
             ShadowEffect.CurrentTechnique.Passes[0].Apply();
 
-            for (int i = 0; i < _boundingBox.Length; i++)
+            for (int i = 0; i < _boundingBoxes.Length; i++)
             {
-                int end = i < (_vbOffset.Length - 1) ? _vbOffset[i + 1] : _vertexBuffer.VertexCount;
-                if (_visibilityFrustum.Intersects(_boundingBox[i]))
+                int end = i < (_vbOffsets.Length - 1) ? _vbOffsets[i + 1] : _vertexBuffer.VertexCount;
+                if (_visibilityFrustum.Intersects(_boundingBoxes[i]))
                 {
                     ++rendered;
-                    GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleList, _vbOffset[i], (end - _vbOffset[i]) / 3);
+                    GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleList, _vbOffsets[i], (end - _vbOffsets[i]) / 3);
                 }
             }
             return rendered;

@@ -142,7 +142,7 @@ namespace RenbeTec.Components.VolumeShadows
             // Draw all the shadow masks
             // This doesn't actually use the stencil mask, but is used to setup the rasterizer state
             ShadowsRendered = 0;
-            GraphicsDeviceExtensions.BeginStencilDrawing(GraphicsDevice, ShadowRasterizerState);
+            GraphicsDevice.BeginStencilDrawing(ShadowRasterizerState);
             foreach (IHaveShadow shadow in ShadowComponents)
             {
                 ShadowsRendered += shadow.DrawStencilShadow();
