@@ -44,21 +44,21 @@ namespace RenbeTec.Physics
                 var wheel = Wheels[k];
                 var position = AbsoluteTransforms[wheel.BoneIndex].Translation;
                 Matrix transform;
-                var position2 = Model.Bones[wheel.BoneIndex].Transform.Translation ;
+                var boneTranslation = Model.Bones[wheel.BoneIndex].Transform.Translation ;
 
                 if (k == 0 || k == 1)
                 {
-                    transform = Matrix.CreateRotationX(_wheelRotation) * Matrix.CreateRotationZ(Car2D.SteerAngle*2)*Matrix.CreateTranslation(position2);
+                    transform = Matrix.CreateRotationX(_wheelRotation) * Matrix.CreateRotationZ(Car2D.SteerAngle*2)*Matrix.CreateTranslation(boneTranslation);
                 }
                 else
                 {
-                    transform = Matrix.CreateScale(1, 1, 1) * Matrix.CreateRotationX(_wheelRotation) * Matrix.CreateTranslation(position2);
+                    transform = Matrix.CreateScale(1, 1, 1) * Matrix.CreateRotationX(_wheelRotation) * Matrix.CreateTranslation(boneTranslation);
                 }
 
                 Model.Bones[wheel.BoneIndex].Transform = transform;
                
-                var absSpherePos1 = Vector3.Transform(position, World);
-                wheel.Sphere.Center = absSpherePos1;
+                var worldPosition = Vector3.Transform(position, World);
+                wheel.Sphere.Center = worldPosition;
             }
         }
 
@@ -114,7 +114,7 @@ namespace RenbeTec.Physics
 
         public override void Update(GameTime gameTime)
         {
-            float time = gameTime.ElapsedGameTime.Ticks / 10000000.0f;
+            float time = gameTime.ElapsedGameTime.Ticks / (float)TimeSpan.TicksPerSecond;
           
             Car2D.Update(time);
 

@@ -43,8 +43,8 @@ namespace RenbeTec.Physics
 				};
 
 				Formula1.Car_WheelBase = Formula1.Car_FrontAxleDistance + Formula1.Car_RearAxleDistance;
-				Formula1.Car_FrontWeight = (Formula1.Car_RearAxleDistance / Formula1.Car_WheelBase) * Formula1.Car_Mass * 9.8f;
-				Formula1.Car_RearWeight = (Formula1.Car_FrontAxleDistance / Formula1.Car_WheelBase) * Formula1.Car_Mass * 9.8f;
+				Formula1.Car_FrontWeight = (Formula1.Car_RearAxleDistance / Formula1.Car_WheelBase) * Formula1.Car_Mass * WorldValues.Gravity;
+				Formula1.Car_RearWeight = (Formula1.Car_FrontAxleDistance / Formula1.Car_WheelBase) * Formula1.Car_Mass * WorldValues.Gravity;
 
 				for(int i = 0; i < Formula1.TorqueLookups.Length; i++)
 					Formula1.TorqueLookups[i] *= 2.0f;
@@ -85,7 +85,7 @@ namespace RenbeTec.Physics
 		public float Velocity;
 		public float Mph;
 
-		const float RadsPerSecondToRevolutionsPerMinute = 60 / (2 * (float) Math.PI);
+		const float RadsPerSecondToRevolutionsPerMinute = 60 / MathHelper.TwoPi;
 		public const float MetresPerSecondToMilesPerHour = 2.2369363f;
 
 		int _currentGearIndex;
@@ -138,9 +138,7 @@ namespace RenbeTec.Physics
 
 			Mph = Velocity * MetresPerSecondToMilesPerHour;
 
-			var modifier = 0.0;
-
-			TotalForce = DriveForce + (float) modifier + drag;
+			TotalForce = DriveForce + drag;
 			Acceleration = TotalForce / Car_Mass;
 			WheelRotationRate += Acceleration * dt; // Wheel rad/s
 			WheelRotationRate = Math.Max(0, WheelRotationRate);

@@ -121,7 +121,7 @@ namespace RenbeTec.Physics.Flags
             _vertices.CopyTo(_originalVertices, 0);
         }
 
-        void _UpdateCollisionMesh(float dt)
+        void _UpdateCollisionMesh(float totalSeconds)
         {
             for (int i = 0; i < _collisionMesh.Vertices.Count; i++)
             {
@@ -130,11 +130,11 @@ namespace RenbeTec.Physics.Flags
                 if (vertex.X > FlutterRegion.X && vertex.X < FlutterRegion.Y &&
                     vertex.Y > FlutterRegion.Z && vertex.Y < FlutterRegion.W)
                 {
-                    // Here dt is total game time. With Speed 10, Stiffness 10 and Magnitude 8, a
+                    // With Speed 10, Stiffness 10 and Magnitude 8, a
                     // vertex at X 0, Y 10 sits sin(1)*8 ≈ 6.7 from its rest Z at time 0 and
                     // sin(2)*8 ≈ 7.3 at time 0.1. The wave repeats every 2π/Speed ≈ 0.63 s, and
                     // its phase runs diagonally through (Y - X)/Stiffness.
-                    vertex.Z = _collisionMesh.OriginalVertices[i].Z + (float)Math.Sin(dt * Speed + (vertex.Y - vertex.X) / Stiffness)*Magnitude;
+                    vertex.Z = _collisionMesh.OriginalVertices[i].Z + (float)Math.Sin(totalSeconds * Speed + (vertex.Y - vertex.X) / Stiffness)*Magnitude;
                     _collisionMesh.Vertices[i] = vertex;
                 }
             }
@@ -144,7 +144,7 @@ namespace RenbeTec.Physics.Flags
 
         }
 
-        protected virtual void UpdateDrawingMesh(float dt)
+        protected virtual void UpdateDrawingMesh(float totalSeconds)
         {
             // A vertex buffer that is set on the device cannot be written with SetData, so it is
             // unbound first; the same applies before the shadow upload.
@@ -154,7 +154,7 @@ namespace RenbeTec.Physics.Flags
                 if (_vertices[i].Position.X > FlutterRegion.X && _vertices[i].Position.X < FlutterRegion.Y &&
                     _vertices[i].Position.Y > FlutterRegion.Z && _vertices[i].Position.Y < FlutterRegion.W)
                 {
-                    _vertices[i].Position.Z = _originalVertices[i].Position.Z + (float)Math.Sin(dt * Speed + (_vertices[i].Position.Y - _vertices[i].Position.X) / Stiffness) * Magnitude;
+                    _vertices[i].Position.Z = _originalVertices[i].Position.Z + (float)Math.Sin(totalSeconds * Speed + (_vertices[i].Position.Y - _vertices[i].Position.X) / Stiffness) * Magnitude;
                 }
                 // This is written for every vertex of the part, inside the region or not. With a
                 // rest Z of 0, a displacement from -Magnitude to +Magnitude maps to 0..1.
@@ -169,7 +169,7 @@ namespace RenbeTec.Physics.Flags
         {
             _volumeShadowGenerator.ClearGeneratedData();
             
-            Vector3 worldSpaceLightDirection = (Vector3.TransformNormal(LightDirection,
+            Vector3 modelSpaceLightDirection = (Vector3.TransformNormal(LightDirection,
                                                                         Matrix.Invert(World)));
             for (int i = 0; i < _silhouetteGenerators.Length; i++)
             {
@@ -181,9 +181,9 @@ namespace RenbeTec.Physics.Flags
                 // matrix, is scaled by OffsetBias and by ExtrusionLength for the two offset
                 // vectors.
                 _volumeShadowGenerator.Generate(
-                    _silhouetteGenerators[i].GenerateSilhouette(worldSpaceLightDirection, HasShadowCaps),
-                    worldSpaceLightDirection * OffsetBias,
-                    worldSpaceLightDirection * ExtrusionLength);
+                    _silhouetteGenerators[i].GenerateSilhouette(modelSpaceLightDirection, HasShadowCaps),
+                    modelSpaceLightDirection * OffsetBias,
+                    modelSpaceLightDirection * ExtrusionLength);
 
                 var boundingSphere = BoundingSphere.CreateFromPoints(_volumeShadowGenerator.GeneratedPoints);
                 // The spheres are merged in model space, and the total is moved to world space
@@ -215,19 +215,18 @@ namespace RenbeTec.Physics.Flags
             
         }
 
-        void _UpdateAnimation(float dt)
+        void _UpdateAnimation(float totalSeconds)
         {
-            bool dataLost = false;
-            dataLost = _currentVertexBuffer.IsContentLost;
+            bool dataLost = _currentVertexBuffer.IsContentLost;
             // When ShadowAnimationEnabled is false the shadow stays frozen, except that it is
             // rebuilt when the device has dropped the buffer's contents. The drawn mesh always
             // animates.
             if (ShadowAnimationEnabled || dataLost)
             {
-                _UpdateCollisionMesh(dt);
+                _UpdateCollisionMesh(totalSeconds);
                 _UpdateVolumeShadows();
             }
-            UpdateDrawingMesh(dt);
+            UpdateDrawingMesh(totalSeconds);
         }
 
         public override void Update(GameTime gameTime)
@@ -240,8 +239,8 @@ namespace RenbeTec.Physics.Flags
             {
                 return;
             }
-            float dt = (float)gameTime.TotalGameTime.TotalSeconds;
-            _UpdateAnimation(dt);
+            float totalSeconds = (float)gameTime.TotalGameTime.TotalSeconds;
+            _UpdateAnimation(totalSeconds);
         }
 
         public override void Draw(GameTime gameTime)
@@ -274,10 +273,10 @@ namespace RenbeTec.Physics.Flags
             _shadowEffect.Projection = camera.Projection;
             _shadowEffect.DiffuseColor = Vector3.Zero;
             _shadowEffect.Alpha = 0.1f;
-            var numberOfRenderedPolygons = 0;
+            var renderedParts = 0;
             if (_currentVertexBuffer == null)
             {
-                return numberOfRenderedPolygons;
+                return renderedParts;
             }
             GraphicsDevice.SetVertexBuffer(_currentVertexBuffer);
             _shadowEffect.CurrentTechnique.Passes[0].Apply();
@@ -288,12 +287,12 @@ namespace RenbeTec.Physics.Flags
                     int nextOffset = i < (_vbOffsets.Length - 1)
                         ? _vbOffsets[i + 1]
                         : _currentVertexBuffer.VertexCount;
-                    numberOfRenderedPolygons++;
+                    renderedParts++;
                     GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleList, _vbOffsets[i], (nextOffset - _vbOffsets[i]) / 3);
                 }
                 
             }
-            return numberOfRenderedPolygons;
+            return renderedParts;
 
 
         }

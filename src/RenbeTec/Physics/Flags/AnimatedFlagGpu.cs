@@ -51,15 +51,14 @@ namespace RenbeTec.Physics.Flags
             }
         }
 
-        protected override void UpdateDrawingMesh(float dt)
+        protected override void UpdateDrawingMesh(float totalSeconds)
         {
             foreach (ModelMesh mesh in Model.Meshes)
             {
                 foreach (Effect effect in mesh.Effects)
                 {
-                    // dt is the total game time from the base Update, sent to the shader as
-                    // TotalTime.
-                    effect.Parameters["TotalTime"].SetValue(dt);
+                    // The total game time from the base Update, sent to the shader as TotalTime.
+                    effect.Parameters["TotalTime"].SetValue(totalSeconds);
                 }
             }
         }

@@ -199,8 +199,8 @@ namespace RenbeTec.Physics.Vehicles
 
 			if (VelocityLocal.X < 0)
 			{
-				slipAngleFront = MathHelper.WrapAngle((float) Math.PI - slipAngleFront);
-				slipAngleRear = MathHelper.WrapAngle((float) Math.PI - slipAngleRear);
+				slipAngleFront = MathHelper.WrapAngle(MathHelper.Pi - slipAngleFront);
+				slipAngleRear = MathHelper.WrapAngle(MathHelper.Pi - slipAngleRear);
 			}
 
 			// F = torque out / wheel radius
@@ -231,7 +231,7 @@ namespace RenbeTec.Physics.Vehicles
 
 			forceLongLat.X = ForceLong;
 
-			var totalDownforce = (1 + Math.Abs(VelocityLocal.X) / (DownforceDouble)) * Mass * 9.8f * 0.5f;
+			var totalDownforce = (1 + Math.Abs(VelocityLocal.X) / (DownforceDouble)) * Mass * WorldValues.Gravity * 0.5f;
 
 			var frontCornerStiffness = FrontCornerStiffness;
 			var rearCornerStiffness = RearCornerStiffness;
@@ -281,19 +281,18 @@ namespace RenbeTec.Physics.Vehicles
 			}
 			else
 			{
-				var pull = FrontAxleDistance * forceFrontWheel.Y - RearAxleDistance * forceRearWheel.Y;
-				torqueTotal = pull;
+				torqueTotal = FrontAxleDistance * forceFrontWheel.Y - RearAxleDistance * forceRearWheel.Y;
 			}
 
 			AccelerationLocal = forceTotal / Mass;
 			
-			var temp = torqueTotal / Inertia;
+			var angularAcceleration = torqueTotal / Inertia;
 
 			AccelerationWorld.X = cosA * AccelerationLocal.Y + sinA * AccelerationLocal.X;
 			AccelerationWorld.Y = -sinA * AccelerationLocal.Y + cosA * AccelerationLocal.X;
 
 			VelocityWorld += AccelerationWorld * dt;
-			AngularVelocity += temp * dt;
+			AngularVelocity += angularAcceleration * dt;
 			Angle += AngularVelocity * dt;
 			Position += VelocityWorld * dt;
 		}

@@ -37,7 +37,7 @@ namespace RenbeTec.Physics.Vehicles
 				var wheel = Wheels[i];
 				var boneTransform = AbsoluteTransforms[wheel.BoneIndex];
 				var wheelRelativePosition = boneTransform.Translation;
-				var worldSpaceOffset = Model.Bones[wheel.BoneIndex].Transform.Translation;
+				var boneTranslation = Model.Bones[wheel.BoneIndex].Transform.Translation;
 				Matrix newTransform;
 
 				// Only front wheels turn
@@ -46,14 +46,14 @@ namespace RenbeTec.Physics.Vehicles
 					newTransform =
 						Matrix.CreateRotationX(_wheelRotation) *
 						Matrix.CreateRotationZ(Car2D.SteerAngle * 2) *
-						Matrix.CreateTranslation(worldSpaceOffset);
+						Matrix.CreateTranslation(boneTranslation);
 				}
 				else
 				{
 					newTransform =
 						Matrix.CreateScale(1, 1, 1) *
 						Matrix.CreateRotationX(_wheelRotation) *
-						Matrix.CreateTranslation(worldSpaceOffset);
+						Matrix.CreateTranslation(boneTranslation);
 				}
 
 				// Rotate the wheel meshes
@@ -69,7 +69,7 @@ namespace RenbeTec.Physics.Vehicles
 
 		void _CheckCollisions(ICollidable obj)
 		{
-			var objMatrix = Matrix.Invert(obj.World);
+			var worldInverse = Matrix.Invert(obj.World);
 
 			// Move the wheels up (or not) depending on whats hitting them
 			for (var i = 0; i < Wheels.Length; i++)
@@ -79,7 +79,7 @@ namespace RenbeTec.Physics.Vehicles
 				rayStart.Y += 6;
 				var ray = new Ray(rayStart, Vector3.Down);
 
-				if (CollisionDetection.CheckCollisions(ray, null, obj.CollisionMesh, obj.World, objMatrix))
+				if (CollisionDetection.CheckCollisions(ray, null, obj.CollisionMesh, obj.World, worldInverse))
 				{
 					var info = CollisionDetection.Infos[0];
 					wheel.Sphere.Center = rayStart + info.LineOfAction * info.Distance - info.LineOfAction * wheel.Sphere.Radius;
@@ -133,7 +133,7 @@ namespace RenbeTec.Physics.Vehicles
 
 		public override void Update(GameTime gameTime)
 		{
-			var dt = gameTime.ElapsedGameTime.Ticks / 10000000f;
+			var dt = gameTime.ElapsedGameTime.Ticks / (float)TimeSpan.TicksPerSecond;
 			Car2D.Update(dt);
 
 			var translationMatrix = Matrix.CreateTranslation(Car2D.Position.X, World.Translation.Y, Car2D.Position.Y);

@@ -14,8 +14,8 @@ namespace RenbeTec.Physics.Vehicles
 			RearAxleDistance = 4.5f; // m
 			WheelBase = FrontAxleDistance + RearAxleDistance;
 			Height = 3.8f; // m
-			FrontWeight = RearAxleDistance / WheelBase * Mass * 9.8f;
-			RearWeight = FrontAxleDistance / WheelBase * Mass * 9.8f;
+			FrontWeight = RearAxleDistance / WheelBase * Mass * WorldValues.Gravity;
+			RearWeight = FrontAxleDistance / WheelBase * Mass * WorldValues.Gravity;
 			Inertia = 2800;
 
 			MaxGripFront =24;

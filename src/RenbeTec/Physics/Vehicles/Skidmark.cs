@@ -54,11 +54,11 @@ namespace RenbeTec.Physics.Vehicles
 				return;
 			}
 
-			var hypotenus = Width * CurrentTangent / 2;
+			var halfWidth = Width * CurrentTangent / 2;
 			var left = CurrentPosition;
-			left -= hypotenus;
+			left -= halfWidth;
 			var right = CurrentPosition;
-			right += hypotenus;
+			right += halfWidth;
 
 			// Add skidmark now
 			if (_currentElapsedSeconds >= IntervalSeconds || !_wasSkidding || CurrentIndex == 0)
@@ -73,12 +73,12 @@ namespace RenbeTec.Physics.Vehicles
 				}
 				else
 				{
-					lastLeft = new VertexPositionColor(left, new Color(255, 000, 000));
-					lastRight = new VertexPositionColor(right, new Color(000, 000, 255));
+					lastLeft = new VertexPositionColor(left, Color.Red);
+					lastRight = new VertexPositionColor(right, Color.Blue);
 				}
 
-				var vertLeft  = new VertexPositionColor(left,  new Color(255, 000, 000));
-				var vertRight = new VertexPositionColor(right, new Color(000, 000, 255));
+				var vertLeft  = new VertexPositionColor(left,  Color.Red);
+				var vertRight = new VertexPositionColor(right, Color.Blue);
 
 				CurrentIndex %= Vertices.Length;
 				

@@ -172,33 +172,32 @@ namespace RenbeTec.Physics.Vehicles
             // Draw each skidmark
             _effect.Alpha = 0.5f;
 
-            int numIndices = 0;
+            int vertexCount = 0;
             bool needSetData = false;
             for (int i = 0; i < _skidmarks.Length; i++)
             {
                 if (_skidmarks[i].Skidding)
                 {
-                    _skidmarks[i].Vertices.CopyTo(_vertexArray, numIndices);
+                    _skidmarks[i].Vertices.CopyTo(_vertexArray, vertexCount);
                     needSetData = true;
                 }
                 // The offset advances for every skidmark, skidding or not. Each mark therefore
                 // keeps its own slice of the array, and a mark that stopped skidding keeps the
                 // vertices last copied there.
-                numIndices += _skidmarks[i].Vertices.Length;
+                vertexCount += _skidmarks[i].Vertices.Length;
             }
-            bool dataLost = false;
-            dataLost = _vertexBuffer.IsContentLost;
+            bool dataLost = _vertexBuffer.IsContentLost;
 
             // Uploads only when some mark changed or the device has lost the buffer's contents.
             // Discard lets the GPU keep using the old data while the new data is written.
             if (needSetData || dataLost)
-                _vertexBuffer.SetData(_vertexArray, 0, numIndices, SetDataOptions.Discard); 
+                _vertexBuffer.SetData(_vertexArray, 0, vertexCount, SetDataOptions.Discard); 
 
 
             GraphicsDevice.SetVertexBuffer(_vertexBuffer);
-            // Every slot is drawn as numIndices/3 triangles; slots that are still zero-filled make
+            // Every slot is drawn as vertexCount/3 triangles; slots that are still zero-filled make
             // zero-area triangles.
-            GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleList, 0, numIndices/3);
+            GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleList, 0, vertexCount/3);
 
             // Restore states
             GraphicsDevice.BlendState = oldBlendState;
