@@ -22,15 +22,13 @@ namespace RenbeTec.Phone
 
         public static string SaveTexture(Texture2D texture, string fileName = DEFAULT_FILE_NAME)
         {
-            string path = string.Empty;
-
             // GetExternalFilesDir returns an app-specific folder. FileMode.Create overwrites an
             // earlier file of the same name, so repeated saves replace the default screenshot.
-            path = System.IO.Path.Combine(Application.Context.GetExternalFilesDir(Environment.DirectoryPictures).AbsolutePath, fileName);
+            string path = System.IO.Path.Combine(Application.Context.GetExternalFilesDir(Environment.DirectoryPictures).AbsolutePath, fileName);
 
-            using (var steam = new FileStream(path, FileMode.Create))
+            using (var stream = new FileStream(path, FileMode.Create))
             {
-                texture.SaveAsPng(steam, texture.Width, texture.Height);
+                texture.SaveAsPng(stream, texture.Width, texture.Height);
             }
 
             return path;

@@ -230,11 +230,8 @@ namespace RenbeTec.Sprites
 			PreviousPosition = this.Position;
 
 			//move in the desired direction
-			double velocitySafeX = this.Velocity.X;
-			double velocitySafeY = this.Velocity.Y;
-
-			Position.X += (float)(velocitySafeX * timeDelta);
-			Position.Y += (float)(velocitySafeY * timeDelta);
+			Position.X += this.Velocity.X * timeDelta;
+			Position.Y += this.Velocity.Y * timeDelta;
 
 			//animate the sprite..
 			//has to have more than one frame and not be negative one..
@@ -300,7 +297,7 @@ namespace RenbeTec.Sprites
 		/// </summary>
 		public virtual Sprite_Serializable Serialize()
 		{
-			Sprite_Serializable sss = new Sprite_Serializable()
+			Sprite_Serializable serializable = new Sprite_Serializable()
 			{
 				_animationDirection = this._animationDirection,
 				_currentFrameIndex = this._currentFrameIndex,
@@ -326,16 +323,16 @@ namespace RenbeTec.Sprites
 			if (_textureColorData != null)
 			{
 				//uint[] is serializable and it is the packed Color.PackedValue
-				sss._textureColorData = new uint[_textureColorData.Length];
+				serializable._textureColorData = new uint[_textureColorData.Length];
 				for (int i = 0; i < _textureColorData.Length; i++)
 				{
-					sss._textureColorData[i] = _textureColorData[i].PackedValue;
+					serializable._textureColorData[i] = _textureColorData[i].PackedValue;
 				}
 			}
 
-			this.OnSerialize(sss);
+			this.OnSerialize(serializable);
 
-			return sss;
+			return serializable;
 		}
 
 		/// <summary>

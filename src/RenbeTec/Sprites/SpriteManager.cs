@@ -27,18 +27,18 @@ namespace RenbeTec.Sprites
 
 		public SpriteManager_Serializable Serialize()
 		{
-			SpriteManager_Serializable sss = new SpriteManager_Serializable();
+			SpriteManager_Serializable serializable = new SpriteManager_Serializable();
 
 			//first attempt at serialization of the related sprites
 			foreach (Sprite sprite in _sprites)
 			{
 				if (sprite.Alive)
 				{
-					sss._sprites.Add(sprite.Serialize());
+					serializable._sprites.Add(sprite.Serialize());
 				}
 			}
 
-			return sss;
+			return serializable;
 		}
 
 		public void Deserialize(SpriteManager_Serializable serialized)

@@ -35,15 +35,15 @@ namespace RenbeTec.Text
             }
             
             Texture = _content.Load<Texture2D>(_textureName);
-            int rows = Texture.Width / CellSize;
-            int columns = Texture.Height / CellSize;
+            int columns = Texture.Width / CellSize;
+            int rows = Texture.Height / CellSize;
 
-            _frames = new Rectangle[rows * columns];
-            for (int x = 0; x < rows; x++)
+            _frames = new Rectangle[columns * rows];
+            for (int x = 0; x < columns; x++)
             {
-                for (int y = 0; y < columns; y++)
+                for (int y = 0; y < rows; y++)
                 {
-                    _frames[x + y * rows] = new Rectangle(x * CellSize, y * CellSize, CellSize, CellSize);
+                    _frames[x + y * columns] = new Rectangle(x * CellSize, y * CellSize, CellSize, CellSize);
                 }
             }
             base.LoadContent();

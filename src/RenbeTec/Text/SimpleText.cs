@@ -7,7 +7,7 @@ namespace RenbeTec.Text
     {
         private SpriteFont _font;
         private SpriteBatch _spriteBatch;
-        Color colorYellow = new Color(255, 255, 0);
+        Color colorYellow = Color.Yellow;
         private float _size = 1;
         private Color _color = Color.White;
         public Color Color

@@ -267,24 +267,24 @@ namespace RenbeTec.GridSystems.Sprites
         {
             // Convert player's world space to screen space 
             // and scroll the camera if the player is in the margin
-            Rectangle worldRectangle = TileMap.Camera.WorldToScreen
+            Rectangle screenRectangle = TileMap.Camera.WorldToScreen
                 (WorldRectangle);
 
             // Both axes test the same rectangle, which was converted before any scrolling, so the
             // X scroll does not change the Y test.
-            ScrollCameraToX(ref worldRectangle);
-            ScrollCameraToY(ref worldRectangle);
+            ScrollCameraToX(ref screenRectangle);
+            ScrollCameraToY(ref screenRectangle);
         }
 
         public void MoveCameraTo()
         {
             // Convert player's world space to sceen space 
             // and move the camera if the player is in the margin
-            Rectangle worldRectangle = TileMap.Camera.WorldToScreen
+            Rectangle screenRectangle = TileMap.Camera.WorldToScreen
                 (WorldRectangle);
 
-            MoveCameraToX(ref worldRectangle);
-            MoveCameraToY(ref worldRectangle);
+            MoveCameraToX(ref screenRectangle);
+            MoveCameraToY(ref screenRectangle);
         }
 
         /// <summary>

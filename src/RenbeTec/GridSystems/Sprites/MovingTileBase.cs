@@ -97,7 +97,7 @@ namespace RenbeTec.GridSystems.Sprites
 		/// at X 0 and width 8 moves to X 24 under FlipHorizontally. Any other Rotation value
 		/// returns the rectangle unchanged.
 		/// </summary>
-		protected Rectangle TranformRectangleByRotation(Rectangle localRectangle)
+		protected Rectangle TransformRectangleByRotation(Rectangle localRectangle)
 		{
 			if (Rotation == SpriteEffects.FlipHorizontally)
 			{

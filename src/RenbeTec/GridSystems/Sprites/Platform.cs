@@ -17,20 +17,20 @@ namespace RenbeTec.GridSystems.Sprites
 		/// is built.
 		/// </summary>
 		public static Rectangle DefaultCollisionRectangleLocal;
-		public static Rectangle SecondCollisonRectangleLocal;
+		public static Rectangle SecondCollisionRectangleLocal;
 
 		public Platform(TileMapBase tileMap, Rectangle collisionRectangle, int cellX, int cellY, MovingTileParameters parameters)
 			: this(tileMap,cellX,cellY,parameters)
 		{
 			// The default rectangle is first applied through the other constructor, and this
 			// overload then replaces it.
-			CollisionRectangleLocal = TranformRectangleByRotation(collisionRectangle);
+			CollisionRectangleLocal = TransformRectangleByRotation(collisionRectangle);
 		}
 
 		public Platform(TileMapBase tileMap, int cellX, int cellY, MovingTileParameters parameters)
 			:base(tileMap,cellX,cellY,parameters)
 		{
-			CollisionRectangleLocal = TranformRectangleByRotation(DefaultCollisionRectangleLocal);
+			CollisionRectangleLocal = TransformRectangleByRotation(DefaultCollisionRectangleLocal);
 			DrawDepth = 0.85f;
 		}
 

@@ -14,10 +14,10 @@ namespace RenbeTec.GridSystems.Sprites
 		public static Rectangle DefaultCollisionRectangleHorizontal;
 		public static Rectangle DefaultCollisionRectangleVertical;
 
-		public Spikes(TileMapBase tileMap, Rectangle collisonRectangle, int cellX, int cellY, MovingTileParameters parameters)
+		public Spikes(TileMapBase tileMap, Rectangle collisionRectangle, int cellX, int cellY, MovingTileParameters parameters)
 			: base(tileMap, cellX, cellY, parameters)
 		{
-			CollisionRectangleLocal = TranformRectangleByRotation(collisonRectangle);
+			CollisionRectangleLocal = TransformRectangleByRotation(collisionRectangle);
 			DrawDepth = 0.85f;
 		}
 
