@@ -8,7 +8,7 @@ namespace SpaceInvader7
     public static class SoundManager
     {
         private static int _currentShot;
-        private static int _currentEnemy;
+        private static int _currentEnemyKilled;
         private static List<SoundEffectInstance> _dumDums = new List<SoundEffectInstance>();
         private static int _currentDum = 0;
         private static bool _crashed = false;
@@ -186,8 +186,8 @@ namespace SpaceInvader7
                 return;
             }
 
-            _enemyKilled[_currentEnemy].Play();
-            _currentEnemy = (_currentEnemy + 1) % _enemyKilled.Length;
+            _enemyKilled[_currentEnemyKilled].Play();
+            _currentEnemyKilled = (_currentEnemyKilled + 1) % _enemyKilled.Length;
         }
     }
 }

@@ -32,8 +32,7 @@ namespace SpaceInvader7
 			}
 			else
 			{
-				var noColor = NoColor;
-				ColorAccent = ColorSecond = ColorMain = noColor;
+				ColorAccent = ColorSecond = ColorMain = NoColor;
 			}
 			var b = (byte)(255 * alpha);
 			ColorTransparent.A = ColorScanLine.A = b;

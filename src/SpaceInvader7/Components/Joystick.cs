@@ -15,7 +15,7 @@ namespace SpaceInvader7.Components
         protected Texture2D Texture;
         protected Rectangle JoystickArea;
         protected Rectangle JoystickAreaExtended;
-        protected Rectangle JoyStickDefaultRect;
+        protected Rectangle JoystickDefaultRect;
         protected Rectangle FireButtonBounds;
         protected Rectangle StartButton1Bounds;
         protected Rectangle StartButton2Bounds;
@@ -31,7 +31,7 @@ namespace SpaceInvader7.Components
 
         public static event EventHandler AutoPlayComplete;
 
-        protected virtual void OnAutoplayComplete()
+        protected virtual void OnAutoPlayComplete()
         {
             if (AutoPlayComplete != null)
                 AutoPlayComplete(this, EventArgs.Empty);
@@ -67,7 +67,7 @@ namespace SpaceInvader7.Components
             set
             {
                 _value = value;
-                _joystickRect.X = (int)(JoyStickDefaultRect.X + Value * MAX_MOVE);
+                _joystickRect.X = (int)(JoystickDefaultRect.X + Value * MAX_MOVE);
             }
         }
 
@@ -177,7 +177,7 @@ namespace SpaceInvader7.Components
 
                 _robot.Update(gameTime);
                 if (_robot.IsFinished)
-                    OnAutoplayComplete();
+                    OnAutoPlayComplete();
                 else
                 {
                     var joystickEvent = _robot.GetCurrentInstruction();

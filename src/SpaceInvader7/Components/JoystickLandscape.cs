@@ -15,10 +15,10 @@ namespace SpaceInvader7.Components
             : base(game)
         {
             Components = new OrderableGameComponentCollection();
-            JoyStickDefaultRect = new Rectangle(64, 352, 48, 48);
+            JoystickDefaultRect = new Rectangle(64, 352, 48, 48);
             JoystickArea = new Rectangle(28, 280, 120, 200);
             JoystickAreaExtended = new Rectangle(-200, 280, 600, 200);
-            this.Bounds = JoyStickDefaultRect;
+            this.Bounds = JoystickDefaultRect;
             FireButtonBounds = new Rectangle(624, 280, 376, 200);
 
             StartButton1Bounds = new Rectangle(624, 108, 88, 166);

@@ -8,10 +8,10 @@ namespace SpaceInvader7.Components
         public JoystickPortrait(Game game)
             : base(game)
         {
-            JoyStickDefaultRect = new Rectangle(74, 694, 48, 48);
+            JoystickDefaultRect = new Rectangle(74, 694, 48, 48);
             JoystickArea = new Rectangle(48, 580, 100, 420);
             JoystickAreaExtended = new Rectangle(0, 580, 216, 420);
-            this.Bounds = JoyStickDefaultRect;
+            this.Bounds = JoystickDefaultRect;
             FireButtonBounds = new Rectangle(342, 580, 140, 420);
 
             StartButton1Bounds = new Rectangle(180, 693, 80, 80);

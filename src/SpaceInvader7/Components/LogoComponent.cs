@@ -41,20 +41,20 @@ namespace SpaceInvader7.Components
     {
         public LogoSheetLandscape()
         {
-            var newCenter = new Point(160, -200);
+            var offset = new Point(160, -200);
 
-            RenbeTecDest.X += newCenter.X;
+            RenbeTecDest.X += offset.X;
             RenbeTecDest.Y = 0;
-            LegendsDest.X += newCenter.X;
-            LegendsDest.Y += newCenter.Y;
-            LogoDest.X += newCenter.X;
-            LogoDest.Y += newCenter.Y;
-            TheFeelDest.X += newCenter.X;
-            TheFeelDest.Y += newCenter.Y;
-            DisclaimerDest.X += newCenter.X;
-            DisclaimerDest.Y += newCenter.Y;
-            GridDest.X += newCenter.X;
-            GridDest.Y += newCenter.Y;
+            LegendsDest.X += offset.X;
+            LegendsDest.Y += offset.Y;
+            LogoDest.X += offset.X;
+            LogoDest.Y += offset.Y;
+            TheFeelDest.X += offset.X;
+            TheFeelDest.Y += offset.Y;
+            DisclaimerDest.X += offset.X;
+            DisclaimerDest.Y += offset.Y;
+            GridDest.X += offset.X;
+            GridDest.Y += offset.Y;
         }
     }
 

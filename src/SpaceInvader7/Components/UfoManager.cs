@@ -126,12 +126,12 @@ namespace SpaceInvader7.Components
         }
 
         //  Also called from the game, after the explosion sprite has died
-        public void EndPlayerHit(Sprite explosionSprite, GraphicsDevice g, RenderTarget2D targetTexture, SpriteBatch spriteBatch, BitmapFontComponent font)
+        public void EndPlayerHit(Sprite explosionSprite, GraphicsDevice graphicsDevice, RenderTarget2D targetTexture, SpriteBatch spriteBatch, BitmapFontComponent font)
         {
             _exploding = false;
 
-            g.SetRenderTarget(targetTexture);
-            g.Clear(Color.Transparent);
+            graphicsDevice.SetRenderTarget(targetTexture);
+            graphicsDevice.Clear(Color.Transparent);
 
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointWrap, DepthStencilState.Default, RasterizerState.CullCounterClockwise);
 
@@ -139,7 +139,7 @@ namespace SpaceInvader7.Components
 
             spriteBatch.End();
 
-            g.SetRenderTarget(null);
+            graphicsDevice.SetRenderTarget(null);
 
             // Create another sprite, add to the sprite manager's collection
             var pointSprite = new Sprite(targetTexture, targetTexture.Bounds, 1, TimeSpan.Zero)

@@ -28,9 +28,9 @@ namespace SpaceInvader7.Screens
 				var resetMenuEntry = CreateMenuEntry("Reset");
 				resetMenuEntry.Selected += (s, e) =>
 				{
-					var da = new PhoneMessageBox("Confirm", "Are you sure you want to\nreset effects to\ndefault values?", RenbeTec.GameStateScreens.MessageBoxButton.Accept | RenbeTec.GameStateScreens.MessageBoxButton.Reject);
+					var dialog = new PhoneMessageBox("Confirm", "Are you sure you want to\nreset effects to\ndefault values?", RenbeTec.GameStateScreens.MessageBoxButton.Accept | RenbeTec.GameStateScreens.MessageBoxButton.Reject);
 
-					da.Accepted += (s1, e1) =>
+					dialog.Accepted += (s1, e1) =>
 					{
 						GameOptions.Instance.EffectSettings = new EffectSettings();
 						GameOptions.Save();
@@ -38,7 +38,7 @@ namespace SpaceInvader7.Screens
 						SetTypeMenuText(typeMenuEntry);
 						SetSmoothingText(smoothingMenuEntry);
 					};
-					ScreenManager.AddScreen(da, ControllingPlayer);
+					ScreenManager.AddScreen(dialog, ControllingPlayer);
 				};
 			}
 		}

@@ -23,8 +23,7 @@ namespace SpaceInvader7.Screens
 						ScreenManager.AddScreen(d, ControllingPlayer);
 						return;
 					}
-					var m = (s as MenuEntry);
-					m.Color = Microsoft.Xna.Framework.Color.White;
+					(s as MenuEntry).Color = Microsoft.Xna.Framework.Color.White;
 					ScreenManager.AddScreen(new GraphicOptionsScreen(), ControllingPlayer);
 				};
 

@@ -18,8 +18,8 @@ namespace SpaceInvader7.Screens
             var xboxControlItem = CreateMenuEntry ("JOYSTICK Controls");
             xboxControlItem.Selected += (s, e) =>
             {
-                string Help = "X = 1 Player Start\nY = 2 Players Start\nA = Fire\nB = Back/Pause\nLeft Thumbstick = DIRECTION\nD-PAD = DIRECTION";
-                var dialog = new PhoneMessageBox ("JOYSTICK CONTROLS (GAMESIR/XBOX)", Help, MessageBoxButton.Reject);
+                string help = "X = 1 Player Start\nY = 2 Players Start\nA = Fire\nB = Back/Pause\nLeft Thumbstick = DIRECTION\nD-PAD = DIRECTION";
+                var dialog = new PhoneMessageBox ("JOYSTICK CONTROLS (GAMESIR/XBOX)", help, MessageBoxButton.Reject);
                 dialog.RejectText = "Back";
                 ScreenManager.AddScreen (dialog, ControllingPlayer);
 

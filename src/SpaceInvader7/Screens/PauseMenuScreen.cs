@@ -93,7 +93,7 @@ namespace SpaceInvader7.Screens
                 msg.Padding *= 2;
                 msg.Accepted += (s1, e1) =>
                 {
-                    (ScreenManager.Game as Game1).Exit ();
+                    ScreenManager.Game.Exit ();
                 };
 
                 Purchasing.CheckTrialMode ();

@@ -30,8 +30,7 @@ namespace SpaceInvader7.Screens
                 GameOptions.Instance.TargetRefreshRate += STEP_AMOUNT;
                 GameOptions.Save ();
 
-                var game = ScreenManager.Game;
-                StateManagementGame.SetRefreshRateToTarget (game, GameOptions.Instance.TargetRefreshRate);
+                StateManagementGame.SetRefreshRateToTarget (ScreenManager.Game, GameOptions.Instance.TargetRefreshRate);
 
                 UpdateLabels ();
             };
@@ -43,8 +42,7 @@ namespace SpaceInvader7.Screens
                 {
                     GameOptions.Instance.TargetRefreshRate -= STEP_AMOUNT;
                     GameOptions.Save ();
-                    var game = ScreenManager.Game;
-                    StateManagementGame.SetRefreshRateToTarget (game, GameOptions.Instance.TargetRefreshRate);
+                    StateManagementGame.SetRefreshRateToTarget (ScreenManager.Game, GameOptions.Instance.TargetRefreshRate);
                     UpdateLabels ();
                 }
             };
@@ -59,8 +57,7 @@ namespace SpaceInvader7.Screens
                 {
                     GameOptions.Instance.TargetRefreshRate = GameOptions.Instance.TargetRefreshRateDefault;
                     GameOptions.Save ();
-                    var game = ScreenManager.Game;
-                    StateManagementGame.SetRefreshRateToTarget (game, GameOptions.Instance.TargetRefreshRate);
+                    StateManagementGame.SetRefreshRateToTarget (ScreenManager.Game, GameOptions.Instance.TargetRefreshRate);
                     UpdateLabels ();
                 };
 
@@ -88,8 +85,7 @@ namespace SpaceInvader7.Screens
 
         public override void Update (GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
         {
-            var pos = new Vector2 (GameRegions.BackgroundBounds.Left, TitleTop + 250);
-            _fpsComponent.Position = pos;
+            _fpsComponent.Position = new Vector2 (GameRegions.BackgroundBounds.Left, TitleTop + 250);
             _fpsComponent.Update (gameTime);
             base.Update (gameTime, otherScreenHasFocus, coveredByOtherScreen);
         }
@@ -105,7 +101,7 @@ namespace SpaceInvader7.Screens
             var sb = ScreenManager.SpriteBatch;
             var font = ScreenManager.DebugFont;
 
-            float deltaFps = (float)Math.Abs (GameOptions.Instance.TargetRefreshRate - _fpsComponent.FpsValue);
+            float deltaFps = Math.Abs (GameOptions.Instance.TargetRefreshRate - _fpsComponent.FpsValue);
             var color = new Color (TransitionAlpha, TransitionAlpha, 0);
 
             string status = String.Empty;

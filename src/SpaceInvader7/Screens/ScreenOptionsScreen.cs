@@ -15,15 +15,15 @@ namespace SpaceInvader7.Screens
             backMenuItem.Selected += OnCancel; 
 
 
-            var aimMenuItem = CreateMenuEntry ("Brightness >");
-            aimMenuItem.Selected += (s, e) =>
+            var brightnessMenuItem = CreateMenuEntry ("Brightness >");
+            brightnessMenuItem.Selected += (s, e) =>
             {
                 ScreenManager.AddScreen (new ColorAlphaDialog (), ControllingPlayer);
 
             };
 
-            var referenceMenuItem = CreateMenuEntry ("Refresh Rate >");
-            referenceMenuItem.Selected += (s, e) =>
+            var refreshRateMenuItem = CreateMenuEntry ("Refresh Rate >");
+            refreshRateMenuItem.Selected += (s, e) =>
             {
                 ScreenManager.AddScreen (new RefreshRateScreen (), ControllingPlayer);
             };
@@ -43,9 +43,9 @@ namespace SpaceInvader7.Screens
             smoothingEntry.Selected += SmoothingEntry_Selected; 
             SetSmoothingText (smoothingEntry);
 
-            var resEntry = CreateMenuEntry ("Toggle Fullscreen");
+            var fullScreenEntry = CreateMenuEntry ("Toggle Fullscreen");
 
-            resEntry.Selected += (s, e) =>
+            fullScreenEntry.Selected += (s, e) =>
             {
                 (ScreenManager.Game as Game1).ToggleFullScreen ();
             };
@@ -77,13 +77,12 @@ namespace SpaceInvader7.Screens
 
             SetAspectText (sender as MenuEntry);
 
-            var game = ScreenManager.Game as Game1;
-            game.SetResolution ();
+            (ScreenManager.Game as Game1).SetResolution ();
         }
 
-        private void SetAspectText (MenuEntry smoothingEntry)
+        private void SetAspectText (MenuEntry aspectEntry)
         {
-            smoothingEntry.Text = "Aspect Ratio: " + GameOptions.Instance.AspectRatio.ToString ();
+            aspectEntry.Text = "Aspect Ratio: " + GameOptions.Instance.AspectRatio.ToString ();
         }
 
 
