@@ -1,6 +1,7 @@
 using Microsoft.Xna.Framework;
 using System;
 using RenbeTec.Sprites;
+using SpaceInvader7.Screens;
 
 namespace SpaceInvader7
 {
@@ -55,7 +56,7 @@ namespace SpaceInvader7
         {
             get
             {
-                if (!_shotInPlay && _shotTimer >= 0.2f)
+                if (!_shotInPlay && _shotTimer >= Timers.PlayerShotDelay)
                 {
                     return false;
                 }
@@ -93,7 +94,7 @@ namespace SpaceInvader7
 
             Sprite = new Sprite(SpriteSheet.Texture, SpriteSheet.PlayerBounds, 1, TimeSpan.Zero)
             {
-                SpriteType = 1,
+                SpriteType = (int)SpriteType.Ship,
                 Position = new Vector2(GameRegions.PlayerBounds.Left, GameRegions.PlayerBounds.Top),
                 Alive = false
             };
@@ -133,7 +134,7 @@ namespace SpaceInvader7
             SoundManager.PlayPlayerShot();
             spriteManager.Sprites.Add(new Sprite(SpriteSheet.Texture, SpriteSheet.PlayerBulletBounds, 1, TimeSpan.Zero)
             {
-                SpriteType = 50,
+                SpriteType = (int)SpriteType.Bullet,
                 Position = new Vector2(Sprite.Center.X, Sprite.Position.Y),
                 Velocity = new Vector2(0, -BulletSpeed)
             });
@@ -143,7 +144,7 @@ namespace SpaceInvader7
 
         public PlayerManager_Serializable Serialize()
         {
-            PlayerManager_Serializable manager = new PlayerManager_Serializable
+            return new PlayerManager_Serializable
             {
                 _score = _score,
                 _scoreExtra = _scoreExtra,
@@ -154,8 +155,6 @@ namespace SpaceInvader7
                 Sprite = Sprite.Serialize(),
                 _shotsTaken = _shotsTaken
             };
-
-            return manager;
         }
 
         public void Deserialize(PlayerManager_Serializable serialized)

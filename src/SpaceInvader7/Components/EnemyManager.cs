@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using RenbeTec.Sprites;
+using SpaceInvader7.Screens;
 using RenbeTec;
 
 namespace SpaceInvader7.Components
@@ -37,7 +38,7 @@ namespace SpaceInvader7.Components
         private const int LevelOffsetMultiplier = 8;
         private const float MIN_SHOT_DELAY = 0.028f;
 
-        float _spawnDelay = 0.03f;
+        float _spawnDelay = Timers.EnemySpawnDelay;
         float _shotDelay;
         float _shotWait;
         float _updateCount;
@@ -153,7 +154,7 @@ namespace SpaceInvader7.Components
         public void NewGame()
         {
             _firingPercentage = InitialFiringPercentage;
-            _aliveTimer = 1.5f;
+            _aliveTimer = Timers.EnemyAliveDelay;
         }
 
         public int AimingPoint;
@@ -273,9 +274,9 @@ namespace SpaceInvader7.Components
 
             _spawning = true;
             _currentLevel = currentLevel;
-            _currentGridPosition.Y = 4;
+            _currentGridPosition.Y = MaxRowIndex;
             _currentGridPosition.X = 0;
-            _currentRow = 4;
+            _currentRow = MaxRowIndex;
             CurrentSpriteIndex = 0;
         }
 
@@ -396,7 +397,7 @@ namespace SpaceInvader7.Components
         {
             if (_bottomRowSprites.Count > 0)
             {
-                int shotType = 3; //Only three kind of bullets left
+                int shotType = (int)BulletTypes.Count; //Only three kind of bullets left
                 if (Count < 2)
                     shotType--; //we got to have at least some excitement in the end
 
@@ -429,7 +430,6 @@ namespace SpaceInvader7.Components
 
         private bool ShouldDropDown()
         {
-            bool dropDown = false;
             if (_currentDirection > 0)
             {
                 for (int i = 0; i < _activeSprites.Count; i++)
@@ -446,7 +446,7 @@ namespace SpaceInvader7.Components
                         return true;
                 }
             }
-            return dropDown;
+            return false;
         }
 
         #endregion Behavior
@@ -568,7 +568,7 @@ namespace SpaceInvader7.Components
 
             do
             {
-                if (_currentRow == 4)
+                if (_currentRow == MaxRowIndex)
                 {
                     _dropDown = ShouldDropDown();
                     if (_dropDown)
@@ -605,7 +605,7 @@ namespace SpaceInvader7.Components
 
                 if (_currentRow == -1)
                 {
-                    _currentRow = 4;
+                    _currentRow = MaxRowIndex;
                     if (_dropDown) SetSpeed();
                 }
             }
@@ -623,7 +623,7 @@ namespace SpaceInvader7.Components
         {
             get
             {
-                if (_activeSprites.Count == 0 && _aliveTimer >= 1.5f)
+                if (_activeSprites.Count == 0 && _aliveTimer >= Timers.EnemyAliveDelay)
                 {
                     return false;
                 }
@@ -708,7 +708,7 @@ namespace SpaceInvader7.Components
             }
 
             int y = 0;
-            int rowCount = -1;
+            int rowIndex = -1;
             foreach (var enemy in sprites)
             {
                 if (enemy.Alive)
@@ -718,10 +718,10 @@ namespace SpaceInvader7.Components
                     if (enemy.Position.Y > y)
                     {
                         y = (int)enemy.Position.Y;
-                        rowCount = Math.Min(rowCount + 1, 4);
+                        rowIndex = Math.Min(rowIndex + 1, MaxRowIndex);
                     }
 
-                    _activeRows[rowCount].Add(enemy);
+                    _activeRows[rowIndex].Add(enemy);
 
                     if (enemy.HasStateFlag(SpriteState.FireAuthorized))
                         _bottomRowSprites.Add(enemy);

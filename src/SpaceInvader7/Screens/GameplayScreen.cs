@@ -380,7 +380,7 @@ namespace SpaceInvader7.Screens
 
             if (_gameState == GameState.Playing)
             {
-                CurrentPlayer.Sprite.Velocity.X = (float)joystick.Value * CurrentPlayer.Speed;
+                CurrentPlayer.Sprite.Velocity.X = joystick.Value * CurrentPlayer.Speed;
                 if (joystick.IsFireButtonPressed)
                 {
                     if (!CurrentPlayer.ShotInPlay)
@@ -436,7 +436,7 @@ namespace SpaceInvader7.Screens
                 {
                     case GameState.PlayerSwapping:
                         Timers.Wait += elapsedTime;
-                        if (Timers.Wait > 4f)
+                        if (Timers.Wait > Timers.PlayerSwapDelay)
                         {
                             Timers.Wait = 0f;
 
@@ -456,7 +456,7 @@ namespace SpaceInvader7.Screens
                         break;
                     case GameState.PlayerDead:
                         Timers.Wait += elapsedTime;
-                        if(Timers.Wait > 2f)
+                        if(Timers.Wait > Timers.PlayerDeadDelay)
                         {
                             Timers.Wait = 0f;
                             if(CurrentPlayer.LivesRemaining == 0)
@@ -490,7 +490,7 @@ namespace SpaceInvader7.Screens
                         break;
                     case GameState.PlayerSpawning:
                         Timers.Wait += elapsedTime;
-                        if (Timers.Wait > 1f)
+                        if (Timers.Wait > Timers.PlayerSpawnDelay)
                         {
                             Timers.Wait = 0f;
                             SpawnPlayer();
@@ -508,7 +508,7 @@ namespace SpaceInvader7.Screens
                         else
                         {
                             Timers.Wait += elapsedTime;
-                            if (Timers.Wait > 1f)
+                            if (Timers.Wait > Timers.SnitchOnPlayerDelay)
                             {
                                 Timers.Wait = 0f;
                                 Enemy.UpdatePlayerData(CurrentPlayer);
@@ -568,7 +568,7 @@ namespace SpaceInvader7.Screens
             }
             font.DrawText(_spriteBatch, "CREDIT ", GameRegions.TextCredits, SpriteSheet.ColorMain);
             font.DrawText(_spriteBatch, Purchasing.CreditsInfo, GameRegions.TextCreditsInfo, Purchasing.CreditsColor);
-            font.DrawText(_spriteBatch, "SCORE<1> HI-SCORE SCORE<2>", new Vector2(8, 8), SpriteSheet.ColorAccent);
+            font.DrawText(_spriteBatch, "SCORE<1> HI-SCORE SCORE<2>", GameRegions.TextScoreHeading, SpriteSheet.ColorAccent);
             font.DrawText(_spriteBatch, HighScore.ToString("000000"), GameRegions.TextHighScore, SpriteSheet.ColorAccent);
 
             if (_gameState == GameState.PlayerSwapping)
@@ -1036,14 +1036,14 @@ namespace SpaceInvader7.Screens
         {
             get
             {
-                int otherPlayerIndex = (_currentPlayerIndex + 1) % 2;
+                int otherPlayerIndex = (_currentPlayerIndex + 1) % MAX_PLAYERS;
                 return _players[otherPlayerIndex] != null;
             }
         }
 
         private bool SwapPlayer()
         {
-            int otherPlayerIndex = (_currentPlayerIndex + 1) % 2;
+            int otherPlayerIndex = (_currentPlayerIndex + 1) % MAX_PLAYERS;
 
             if (_players[otherPlayerIndex] != null && _players[otherPlayerIndex].LivesRemaining > 0)
             {
@@ -1161,17 +1161,17 @@ namespace SpaceInvader7.Screens
             HandleShieldBulletCollision(bullet, ground);
         }
 
-        private void HandleShieldBulletCollision(Sprite obj, Sprite shield)
+        private void HandleShieldBulletCollision(Sprite bullet, Sprite shield)
         {
-            Color[] objColorData = new Color[obj.Bounds.Width * obj.Bounds.Height];
-            obj.Texture.GetData(0, obj.CurrentFrame, objColorData, 0, objColorData.Length);
+            Color[] bulletColorData = new Color[bullet.Bounds.Width * bullet.Bounds.Height];
+            bullet.Texture.GetData(0, bullet.CurrentFrame, bulletColorData, 0, bulletColorData.Length);
 
             Color[] shieldData = shield.TextureColorData;
             Rectangle intersection;
 
-            if (PixelHelper.IntersectPixels(obj.Bounds, objColorData, shield.Bounds, shieldData, out intersection))
+            if (PixelHelper.IntersectPixels(bullet.Bounds, bulletColorData, shield.Bounds, shieldData, out intersection))
             {
-                obj.Alive = false;
+                bullet.Alive = false;
                 Rectangle exp = SpriteSheet.ExplosionDecalBounds;
                 exp.X = intersection.Center.X - exp.Width / 2;
                 exp.Y = intersection.Center.Y - exp.Height / 2;

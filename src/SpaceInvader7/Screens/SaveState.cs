@@ -12,7 +12,7 @@ namespace SpaceInvader7.Screens
 		public float PurchasingTrialTime;
 
 		public int _currentPlayerIndex;
-		public PlayerGame_Serializable[] PlayerGames = new PlayerGame_Serializable[2];
+		public PlayerGame_Serializable[] PlayerGames = new PlayerGame_Serializable[GameplayScreen.MAX_PLAYERS];
 		public GameState _gameState;
 
 		public bool AttractPage1Enabled;
@@ -22,7 +22,7 @@ namespace SpaceInvader7.Screens
 
 		public WellDoneMessager_Serializable _wellDoneMessager;
 		public WellDoneMessager_Serializable _wellDoneMessagerFinal;
-		public AnimatedTextComponent_Serializable[] _playerScoreLabels = new AnimatedTextComponent_Serializable[2];
+		public AnimatedTextComponent_Serializable[] _playerScoreLabels = new AnimatedTextComponent_Serializable[GameplayScreen.MAX_PLAYERS];
 		public AnimatedTextComponent_Serializable _gameOverTextComponent;
 		public AnimatedTextComponent_Serializable _gameOver2TextComponent;
 		public bool SoundManagerEnabled;
