@@ -14,8 +14,8 @@ using Xunit;
 namespace SpaceInvader7.Tests
 {
     /// <summary>
-    /// The library parts that stand on the screen system: GameScreenSerializer (L5) and
-    /// ScreenshotComponent (L7).
+    /// The library parts that stand on the screen system: GameScreenSerializer and
+    /// ScreenshotComponent.
     /// </summary>
     [Collection("Graphics")]
     public class LibraryScreenTests
