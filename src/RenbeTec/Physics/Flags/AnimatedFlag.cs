@@ -130,10 +130,10 @@ namespace RenbeTec.Physics.Flags
                 if (vertex.X > FlutterRegion.X && vertex.X < FlutterRegion.Y &&
                     vertex.Y > FlutterRegion.Z && vertex.Y < FlutterRegion.W)
                 {
-                    // With Speed 10, Stiffness 10 and Magnitude 8, a
-                    // vertex at X 0, Y 10 sits sin(1)*8 ≈ 6.7 from its rest Z at time 0 and
-                    // sin(2)*8 ≈ 7.3 at time 0.1. The wave repeats every 2π/Speed ≈ 0.63 s, and
-                    // its phase runs diagonally through (Y - X)/Stiffness.
+                    // With Speed 10, Stiffness 10 and Magnitude 8, a vertex at X 0, Y 10 sits
+                    // sin(1)*8 ≈ 6.7 from its rest Z at time 0 and sin(2)*8 ≈ 7.3 at time 0.1.
+                    // The wave repeats every 2π/Speed ≈ 0.63 s, and its phase runs diagonally
+                    // through (Y - X)/Stiffness.
                     vertex.Z = _collisionMesh.OriginalVertices[i].Z + (float)Math.Sin(totalSeconds * Speed + (vertex.Y - vertex.X) / Stiffness)*Magnitude;
                     _collisionMesh.Vertices[i] = vertex;
                 }
